@@ -360,8 +360,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 
 		[ScriptableMember]
 		public String OnBeforeUnload() {
-			// Any call zeroes SessionId in finally, so later focus or mouse checks for -1 do not
-			// fire after the page starts unloading.
+			// Any call marks the session as no longer valid (-1) in finally, so later focus or mouse
+			// activity sends the user to get a new task.
 			try {
 				if( _currentTask != null && _currentTask.ShouldConfirmExit )
 					return StringRes.VerificationAborted;
@@ -370,7 +370,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 				return StringRes.VerificationAborted;
 			} finally {
 				if (_currentTask != null) {
-					_currentTask.TaskInformation.SessionId = 0;
+					_currentTask.TaskInformation.SessionId = -1;
 				}
 			}
 		}
@@ -428,7 +428,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 				return;
 
 			String closeSessionUrlParams = "id=" + CurrentTask.TaskInformation.SessionId;
-			var closeSessionHandler = (ScriptObject) HtmlPage.Window.GetProperty("runCloseSessionHandler");
+			var closeSessionHandler = (ScriptObject) HtmlPage.Window.GetProperty("closeWelleLiaSession");
 			if (closeSessionHandler != null) {
 				closeSessionHandler.InvokeSelf(new object[] { closeSessionUrlParams });
 			}

@@ -15,9 +15,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private CheckmarkVerificationState _currentState;
 
-		/// <summary>
-		/// The selection mode link is accepted but never stored or wired here.
-		/// </summary>
 		public CheckmarkGroupPanel( StackPanel parentPanel, TextBlock selectionModeLink, TextBlock errorTextBlock,
 			CheckmarkVerificationState currentState )
 		{
@@ -32,6 +29,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 			_parentPanel.KeyDown += new KeyEventHandler( panelKeyPressed );
 			_parentPanel.MouseLeftButtonDown += new MouseButtonEventHandler( panelClicked );
+			selectionModeLink.MouseLeftButtonDown += new MouseButtonEventHandler( selectionModeChanged );
 		}
 
 		public void Redraw()
@@ -181,7 +179,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private void checkChanged( object sender, CheckChangedEventArgs e )
 		{
-			changeCheckmarkStates( e.Trigger, e.ShouldUncheckTheOthers );
+			changeCheckmarkStates( e.Trigger, e.ShouldUncheckTheOthers && !App.CurrentSettings.IsMultipleSelectionForCheckmarks );
 		}
 
 		private void changeCheckmarkStates( CheckmarkControl trigger, bool shouldUncheckTheOthers )
@@ -285,6 +283,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private void selectionModeChanged( object sender, MouseButtonEventArgs e )
 		{
+			App.CurrentSettings.IsMultipleSelectionForCheckmarks = !App.CurrentSettings.IsMultipleSelectionForCheckmarks;
 		}
 
 		/// <summary>

@@ -590,7 +590,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					saveError += Environment.NewLine + StringRes.InnerException + Environment.NewLine + StringRes.ExceptionMessage + ex.InnerException.Message
 						+ Environment.NewLine + StringRes.ExceptionType + ex.InnerException.GetType().Name + Environment.NewLine + StringRes.ExceptionStackTrace + Environment.NewLine + ex.InnerException.StackTrace;
 				}
-				MessageBox.Show( saveError, StringRes.MessageBoxCaption );
+				MessageBox.Show( saveError, StringRes.MessageBoxCaption, MessageBoxButton.OK );
 			}
 		}
 

@@ -70,6 +70,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 for (int i = 2; i < refStringParts.Length; i++)
                 {
                     int fieldId = System.Int32.Parse(refStringParts[i]);
+                    templateField = null;
                     foreach (TemplateFieldBase childField in sections)
                     {
                         if (childField.Id == fieldId)
@@ -78,8 +79,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                             break;
                         }
                     }
-                    // templateField keeps the previous level's match. If a deeper id is not found,
-                    // the loop continues from that stale match instead of returning null.
                     if (templateField == null)
                         return null;
                     else

@@ -7,6 +7,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 	{
 		SaveChanges,
 		DoNotSaveChanges,
-		Cancel
+		Cancel,
+		Unknown = Cancel
 	}
 }

@@ -42,9 +42,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		{
 			get
 			{
-				// Finishing all fields but one already reports 100; with 10 fields, 9 confirmed or
-				// postponed gives 100 regardless of characters.
-				if ( _confirmedFieldCount + _postponedFieldCount >= _totalFieldCount - 1 )
+				if ( _confirmedFieldCount + _postponedFieldCount >= _totalFieldCount )
 				{
 					return 100;
 				}

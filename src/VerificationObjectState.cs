@@ -10,5 +10,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		Postponed, 
 		Corrected, 
 		Deleted,
+		Pending = Initial,
+		Uncertain = Initial,
 	}
 }

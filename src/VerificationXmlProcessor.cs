@@ -300,9 +300,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             FieldVerificationMode verificationMode =
                 Tools.ConvertStringToVerificationMode(
                     setElement.KeyValue(TaskXmlSchema.VerificationModeKey));
-            // A set whose mode is never-verify must not reach the station; parsing stops here with
-            // an assertion failure.
-            Assertions.OperationValid(verificationMode != FieldVerificationMode.VerifyNever);
             ContextVerificationSet set = new ContextVerificationSet(description, verificationMode);
             CheckmarkGroupSet groupSet = new CheckmarkGroupSet(description, verificationMode);
 
