@@ -17,14 +17,13 @@ Host.Log += line => Console.WriteLine(line);
 
 Console.WriteLine($"host page: {Host.XapSource}, applicationServer {Host.Attributes["applicationServer"]}");
 Host.Start<App>();
-bool shown = Host.Pump(() => Host.Page != null || Host.Navigations.Count > 0, 15000);
-if (!shown) {
-	Console.WriteLine("no verification page was shown within 15 s");
+Host.Pump(() => Host.Page != null || Host.Navigations.Count > 0, 15000);
+if (Host.Page == null) {
+	Console.WriteLine("no verification page was shown");
 	return 1;
 }
-if (Host.Page != null) {
-	var task = App.CurrentTask;
-	Console.WriteLine($"{Host.Page.GetType().Name} shown; task {task.TaskInformation.TaskId}: {task.GroupSets.Count} group set(s), "
-		+ $"{task.CheckmarkSets.Count} checkmark set(s), {task.ContextSets.Count} context set(s)");
-}
+Host.Pump(() => false, 2000); // the page loads its images meanwhile
+var task = App.CurrentTask;
+Console.WriteLine($"{Host.Page.GetType().Name} shown; task {task.TaskInformation.TaskId}: {task.GroupSets.Count} group set(s), "
+	+ $"{task.CheckmarkSets.Count} checkmark set(s), {task.ContextSets.Count} context set(s)");
 return 0;

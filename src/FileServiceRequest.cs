@@ -84,7 +84,19 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
             webRequest.ContentType = _arguments.ContentType;
             // The body is written on the callback thread; events are marshalled back to the UI
             // dispatcher in the fire methods.
-            webRequest.BeginGetRequestStream(fillRequestBodyAndSendRequest, webRequest);
+            webRequest.BeginGetRequestStream(requestStreamReady, webRequest);
+        }
+
+        /// <summary>
+        /// A failure while the body is written (the stream or the body format) is reported like
+        /// any other failure, so the caller's event still fires.
+        /// </summary>
+        private void requestStreamReady(IAsyncResult result) {
+            try {
+                fillRequestBodyAndSendRequest(result);
+            } catch (Exception e) {
+                requestFailed(e);
+            }
         }
 
         private void fillRequestBodyAndSendRequest(IAsyncResult result) {

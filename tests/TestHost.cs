@@ -74,7 +74,8 @@ public static class TestHost
 	private static void copy(string from, string to)
 	{
 		Directory.CreateDirectory(to);
-		foreach (string f in Directory.GetFiles(from))
+		// What a server run records in the sample folder (git-ignored there) is not sample data.
+		foreach (string f in Directory.GetFiles(from).Where(f => !f.EndsWith(".log") && !f.EndsWith(".saved.xml") && !Path.GetFileName(f).StartsWith("settings-")))
 			File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
 		foreach (string d in Directory.GetDirectories(from))
 			copy(d, Path.Combine(to, Path.GetFileName(d)));
