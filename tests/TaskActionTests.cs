@@ -220,6 +220,15 @@ public class TaskActionTests
 		mouseEnter(Host.RootVisual, new MouseEventArgs());
 		Assert.EndsWith("/ClientBin/GetTask.aspx?hash=t0k3n", Host.Navigations.Single().ToString());
 		Assert.Equal("", page.OnBeforeUnload());
+
+		// leaving the page while work is unsaved closes the session through the script function that startup defines
+		TestHost.Reset();
+		TestHost.Start(shown);
+		object[] closed = null;
+		Host.SetScriptFunction("closeWelleLiaSession", args => closed = args);
+		Assert.Contains(Host.Evals, e => e.Contains("window.closeWelleLiaSession = function"));
+		Host.Exit();
+		Assert.Equal("id=1", Assert.Single(closed));
 	}
 
 	[Fact]

@@ -31,6 +31,8 @@ namespace System.Windows
 
 		internal void RaiseStartup() => Startup?.Invoke(this, new StartupEventArgs());
 
+		internal void RaiseExit() => Exit?.Invoke(this, EventArgs.Empty);
+
 		internal bool RaiseUnhandledException(Exception exception)
 		{
 			var e = new ApplicationUnhandledExceptionEventArgs(exception, false);

@@ -111,6 +111,9 @@ namespace Silverlight.StandIn
 			}
 		}
 
+		// The browser leaves the page: Silverlight raises Application.Exit.
+		public static void Exit() => Dispatcher.Run(Application.Current.RaiseExit);
+
 		public static void Click(ButtonBase button)
 		{
 			Dispatcher.Run(button.RaiseClick);
