@@ -44,14 +44,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
             Uri uri = new Uri(App.GetServerUrl() + string.Format(LoadPageImagePageFormat, HttpUtility.UrlEncode(_pageId),
                 HttpUtility.UrlEncode(pageInformation.PageModification), HttpUtility.UrlEncode(streamName)));
-            HttpWebRequest webRequest = WebRequest.Create(uri) as HttpWebRequest;
-            // Cookies are copied by hand with client HTTP, as MyWebClient does.
-            if (App.CurrentTask.TaskInformation.UseClientHttp)
-            {
-                webRequest.CookieContainer = new CookieContainer();
-                foreach (string cookie in HtmlPage.Document.Cookies.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                    webRequest.CookieContainer.SetCookies(new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Host), cookie);
-            }
+            HttpWebRequest webRequest = MyWebClient.CreateRequest(uri);
             webRequest.BeginGetResponse(responseReceived, webRequest);
         }
 

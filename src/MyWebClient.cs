@@ -12,18 +12,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         /// </summary>
         public static void InvokeGetRequest(Uri uri, MyWebClientCompletedEventHandler Completed)
         {
-            HttpWebRequest webRequest = WebRequest.Create(uri) as HttpWebRequest;
-
-            // With client HTTP, the request does not pick up browser cookies by itself, so the
-            // page's cookies are copied over by hand.
-            if (App.CurrentTask.TaskInformation.UseClientHttp)
-            {
-                string[] cookies = HtmlPage.Document.Cookies.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                webRequest.CookieContainer = new CookieContainer();
-                Uri newUri = new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Host);
-                foreach (string cookie in cookies)
-                    webRequest.CookieContainer.SetCookies(newUri, cookie);
-            }
+            HttpWebRequest webRequest = CreateRequest(uri);
 
             webRequest.BeginGetResponse((o) =>
             {
@@ -47,6 +36,23 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                         new MyWebClientCompletedEventArgs("", ex, false, null)));
                 }
             }, null);
+        }
+
+        public static HttpWebRequest CreateRequest(Uri uri)
+        {
+            HttpWebRequest webRequest = WebRequest.Create(uri) as HttpWebRequest;
+
+            // With client HTTP, the request does not pick up browser cookies by itself, so the
+            // page's cookies are copied over by hand.
+            if (App.CurrentTask.TaskInformation.UseClientHttp)
+            {
+                string[] cookies = HtmlPage.Document.Cookies.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                webRequest.CookieContainer = new CookieContainer();
+                Uri newUri = new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Host);
+                foreach (string cookie in cookies)
+                    webRequest.CookieContainer.SetCookies(newUri, cookie);
+            }
+            return webRequest;
         }
 
         public delegate void MyWebClientCompletedEventHandler(object sender, MyWebClientCompletedEventArgs e);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Windows.Browser;
 using System.Xml.Linq;
 using Torlatix.WelleLia.WebStations.DataVerification.Resources;
 
@@ -30,14 +29,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         public void DoRequest()
         {
             Uri uri = new Uri(App.GetServerUrl() + SaveTaskXmlPage);
-            HttpWebRequest webRequest = WebRequest.Create(uri) as HttpWebRequest;
-            // Cookies are copied by hand with client HTTP, as MyWebClient does.
-            if (App.CurrentTask.TaskInformation.UseClientHttp)
-            {
-                webRequest.CookieContainer = new CookieContainer();
-                foreach (string cookie in HtmlPage.Document.Cookies.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                    webRequest.CookieContainer.SetCookies(new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Host), cookie);
-            }
+            HttpWebRequest webRequest = MyWebClient.CreateRequest(uri);
             webRequest.Method = NonLocalizedStrings.PostMethod;
             webRequest.ContentType = NonLocalizedStrings.DefaultContentType;
             webRequest.BeginGetRequestStream(fillRequestBody, webRequest);

@@ -6,8 +6,6 @@ namespace System.Windows
 {
 	public class Application
 	{
-		private ResourceDictionary _resources;
-
 		public Application()
 		{
 			Current = this;
@@ -17,11 +15,7 @@ namespace System.Windows
 		public SilverlightHost Host { get; } = new SilverlightHost();
 		public UIElement RootVisual { get; set; }
 
-		public ResourceDictionary Resources
-		{
-			get => _resources ?? (_resources = new ResourceDictionary());
-			set => _resources = value;
-		}
+		public ResourceDictionary Resources { get; } = new ResourceDictionary();
 
 		public event StartupEventHandler Startup;
 		public event EventHandler Exit;
@@ -56,7 +50,7 @@ namespace System.Windows
 			Handled = handled;
 		}
 
-		public Exception ExceptionObject { get; set; }
+		public Exception ExceptionObject { get; }
 		public bool Handled { get; set; }
 	}
 }

@@ -41,12 +41,7 @@ namespace System.Windows.Browser
 		public virtual object GetProperty(string name) => null;
 	}
 
-	public class HtmlObject : ScriptObject
-	{
-		internal HtmlObject() { }
-	}
-
-	public sealed class HtmlWindow : HtmlObject
+	public sealed class HtmlWindow : ScriptObject
 	{
 		internal HtmlWindow() { }
 
@@ -85,14 +80,14 @@ namespace System.Windows.Browser
 		}
 	}
 
-	public sealed class HtmlDocument : HtmlObject
+	public sealed class HtmlDocument : ScriptObject
 	{
 		internal HtmlDocument() { }
 		public string Cookies => Host.Cookies;
 		public HtmlElement Body { get; } = new HtmlElement();
 	}
 
-	public sealed class HtmlElement : HtmlObject
+	public sealed class HtmlElement : ScriptObject
 	{
 		internal HtmlElement() { }
 		public string Id => Host.PluginId;

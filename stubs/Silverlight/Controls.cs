@@ -1,7 +1,6 @@
 // Stand-in for Silverlight 5 (System.Windows.Controls and .Primitives); not Silverlight.
 // Properties keep what is set and collections hold their items; there is no layout, rendering or input routing.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -93,14 +92,6 @@ namespace System.Windows.Controls
 			base.InsertItem(index, item);
 		}
 
-		protected override void SetItem(int index, UIElement item)
-		{
-			if (item == null)
-				throw new ArgumentNullException(nameof(item));
-			Replace(this[index], item, _owner);
-			base.SetItem(index, item);
-		}
-
 		protected override void RemoveItem(int index)
 		{
 			Detach(this[index]);
@@ -131,8 +122,8 @@ namespace System.Windows.Controls
 
 	public class Canvas : Panel
 	{
-		public static readonly DependencyProperty LeftProperty = new DependencyProperty("Left", 0.0);
-		public static readonly DependencyProperty TopProperty = new DependencyProperty("Top", 0.0);
+		public static readonly DependencyProperty LeftProperty = new DependencyProperty();
+		public static readonly DependencyProperty TopProperty = new DependencyProperty();
 	}
 
 	public sealed class Border : FrameworkElement
@@ -194,11 +185,6 @@ namespace System.Windows.Controls
 
 		public string GroupName { get; set; }
 
-		protected internal override void OnToggle()
-		{
-			IsChecked = true;
-		}
-
 		internal override void OnCheckedChanged()
 		{
 			if (IsChecked != true)
@@ -231,13 +217,6 @@ namespace System.Windows.Controls
 
 	public class SelectionChangedEventArgs : RoutedEventArgs
 	{
-		public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-		{
-			RemovedItems = removedItems ?? throw new ArgumentNullException(nameof(removedItems));
-			AddedItems = addedItems ?? throw new ArgumentNullException(nameof(addedItems));
-		}
-		public IList AddedItems { get; }
-		public IList RemovedItems { get; }
 	}
 
 	public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -294,7 +273,7 @@ namespace System.Windows.Controls
 
 	public static class ToolTipService
 	{
-		public static readonly DependencyProperty ToolTipProperty = new DependencyProperty("ToolTip");
+		public static readonly DependencyProperty ToolTipProperty = new DependencyProperty();
 	}
 }
 
@@ -308,12 +287,7 @@ namespace System.Windows.Controls.Primitives
 
 		public event RoutedEventHandler Click;
 
-		protected virtual void OnClick()
-		{
-			Click?.Invoke(this, new RoutedEventArgs());
-		}
-
-		internal void RaiseClick() => OnClick();
+		internal void RaiseClick() => Click?.Invoke(this, new RoutedEventArgs());
 	}
 
 	public class ToggleButton : ButtonBase
@@ -329,26 +303,7 @@ namespace System.Windows.Controls.Primitives
 					return;
 				_isChecked = value;
 				OnCheckedChanged();
-				var args = new RoutedEventArgs();
-				if (value == true)
-					Checked?.Invoke(this, args);
-				else if (value == false)
-					Unchecked?.Invoke(this, args);
 			}
-		}
-
-		public event RoutedEventHandler Checked;
-		public event RoutedEventHandler Unchecked;
-
-		protected override void OnClick()
-		{
-			OnToggle();
-			base.OnClick();
-		}
-
-		protected internal virtual void OnToggle()
-		{
-			IsChecked = IsChecked != true;
 		}
 
 		internal virtual void OnCheckedChanged() { }
@@ -367,23 +322,12 @@ namespace System.Windows.Controls.Primitives
 					throw new ArgumentOutOfRangeException(nameof(value));
 				if (value == _selectedIndex)
 					return;
-				var removed = _selectedIndex >= 0 ? new object[] { Items[_selectedIndex] } : new object[0];
 				_selectedIndex = value;
-				var added = value >= 0 ? new object[] { Items[value] } : new object[0];
-				SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(removed, added));
+				SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
 			}
 		}
 
-		public object SelectedItem
-		{
-			get => _selectedIndex >= 0 ? Items[_selectedIndex] : null;
-			set
-			{
-				int index = value == null ? -1 : Items.IndexOf(value);
-				if (value == null || index >= 0)
-					SelectedIndex = index;
-			}
-		}
+		public object SelectedItem => _selectedIndex >= 0 ? Items[_selectedIndex] : null;
 
 		public event SelectionChangedEventHandler SelectionChanged;
 	}

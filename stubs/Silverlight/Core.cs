@@ -9,21 +9,18 @@ namespace System.Windows
 	public class DependencyObject
 	{
 		private readonly Dictionary<DependencyProperty, object> _values = new Dictionary<DependencyProperty, object>();
-		public object GetValue(DependencyProperty dp) => _values.TryGetValue(dp, out var value) ? value : dp.DefaultValue;
+		public object GetValue(DependencyProperty dp) => _values.TryGetValue(dp, out var value) ? value : null;
 		public void SetValue(DependencyProperty dp, object value) => _values[dp] = value;
 	}
 
 	public sealed class DependencyProperty
 	{
-		internal DependencyProperty(string name, object defaultValue = null) { Name = name; DefaultValue = defaultValue; }
-		internal string Name { get; }
-		internal object DefaultValue { get; }
+		internal DependencyProperty() { }
 	}
 
 	public sealed class RoutedEvent
 	{
-		internal RoutedEvent(string name) { Name = name; }
-		internal string Name { get; }
+		internal RoutedEvent() { }
 	}
 
 	public class RoutedEventArgs : EventArgs
@@ -50,13 +47,11 @@ namespace System.Windows
 
 	public class UIElement : DependencyObject
 	{
-		public static readonly RoutedEvent KeyDownEvent = new RoutedEvent("KeyDown");
-		public static readonly RoutedEvent KeyUpEvent = new RoutedEvent("KeyUp");
-		public static readonly RoutedEvent MouseLeftButtonDownEvent = new RoutedEvent("MouseLeftButtonDown");
-		public static readonly RoutedEvent MouseLeftButtonUpEvent = new RoutedEvent("MouseLeftButtonUp");
-		public static readonly RoutedEvent MouseWheelEvent = new RoutedEvent("MouseWheel");
-
-		internal readonly List<KeyValuePair<RoutedEvent, Delegate>> Handlers = new List<KeyValuePair<RoutedEvent, Delegate>>();
+		public static readonly RoutedEvent KeyDownEvent = new RoutedEvent();
+		public static readonly RoutedEvent KeyUpEvent = new RoutedEvent();
+		public static readonly RoutedEvent MouseLeftButtonDownEvent = new RoutedEvent();
+		public static readonly RoutedEvent MouseLeftButtonUpEvent = new RoutedEvent();
+		public static readonly RoutedEvent MouseWheelEvent = new RoutedEvent();
 
 		public Visibility Visibility { get; set; }
 		public double Opacity { get; set; } = 1.0;
@@ -72,18 +67,13 @@ namespace System.Windows
 
 		public void AddHandler(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo)
 		{
-			if (routedEvent == null || handler == null)
-				throw new ArgumentNullException(routedEvent == null ? "routedEvent" : "handler");
-			Handlers.Add(new KeyValuePair<RoutedEvent, Delegate>(routedEvent, handler));
 		}
 	}
 
 	public class FrameworkElement : UIElement
 	{
 		private readonly Dictionary<string, object> _names = new Dictionary<string, object>();
-		private ResourceDictionary _resources;
 
-		public string Name { get; set; }
 		public object Tag { get; set; }
 		public Style Style { get; set; }
 		public Cursor Cursor { get; set; }
@@ -96,11 +86,6 @@ namespace System.Windows
 		public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
 		public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
 		public DependencyObject Parent { get; internal set; }
-		public ResourceDictionary Resources
-		{
-			get => _resources ?? (_resources = new ResourceDictionary());
-			set => _resources = value;
-		}
 
 		public event RoutedEventHandler Loaded;
 		public event SizeChangedEventHandler SizeChanged;
@@ -114,10 +99,6 @@ namespace System.Windows
 	{
 		internal FontWeight(ushort weight) { Weight = weight; }
 		internal ushort Weight { get; }
-		public static bool operator ==(FontWeight a, FontWeight b) => a.Weight == b.Weight;
-		public static bool operator !=(FontWeight a, FontWeight b) => a.Weight != b.Weight;
-		public override bool Equals(object o) => o is FontWeight w && w.Weight == Weight;
-		public override int GetHashCode() => Weight;
 	}
 
 	public static class FontWeights
@@ -128,9 +109,6 @@ namespace System.Windows
 
 	public sealed class Style : DependencyObject
 	{
-		public Style() { }
-		public Style(Type targetType) { TargetType = targetType; }
-		public Type TargetType { get; set; }
 	}
 
 	public class ResourceDictionary : DependencyObject
@@ -141,13 +119,10 @@ namespace System.Windows
 			get => _items.TryGetValue(key, out var value) ? value : null;
 			set => _items[key] = value;
 		}
-		public void Add(object key, object value) => _items.Add(key, value);
-		public bool Contains(object key) => _items.ContainsKey(key);
 	}
 
 	public class LayoutCycleException : Exception
 	{
-		public LayoutCycleException() : base("Layout cycle detected.  Layout could not complete.") { }
 	}
 
 	public static class Clipboard

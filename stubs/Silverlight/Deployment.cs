@@ -2,14 +2,12 @@
 // The dispatcher is a thread-safe queue whose actions run on the thread that pumps it (Silverlight.StandIn.Host.Pump).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Threading;
 
 namespace System.Windows
 {
-	public sealed class Deployment : DependencyObject
+	public sealed class Deployment
 	{
 		private Deployment() { }
 		public static Deployment Current { get; } = new Deployment();
@@ -24,30 +22,14 @@ namespace System.Windows.Threading
 		private readonly object _lock = new object();
 		private readonly Queue<Action> _queue = new Queue<Action>();
 		internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
-		internal Thread Thread = Thread.CurrentThread;
 
 		internal Dispatcher() { }
-
-		public bool CheckAccess() => Thread.CurrentThread == Thread;
 
 		public DispatcherOperation BeginInvoke(Action a)
 		{
 			if (a == null)
 				throw new ArgumentNullException("a");
 			return enqueue(a);
-		}
-
-		public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
-		{
-			if (d == null)
-				throw new ArgumentNullException("d");
-			return enqueue(() => {
-				try {
-					d.DynamicInvoke(args);
-				} catch (TargetInvocationException e) {
-					ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-				}
-			});
 		}
 
 		private DispatcherOperation enqueue(Action a)
@@ -126,11 +108,6 @@ namespace System.Windows.Threading
 		internal long Due;
 
 		public TimeSpan Interval { get; set; }
-		public bool IsEnabled
-		{
-			get => _dispatcher != null;
-			set { if (value) Start(); else Stop(); }
-		}
 
 		public event EventHandler Tick;
 

@@ -14,7 +14,7 @@ namespace System.Windows.Documents
 
 	public abstract class TextElement : DependencyObject
 	{
-		public static readonly DependencyProperty ForegroundProperty = new DependencyProperty("Foreground");
+		public static readonly DependencyProperty ForegroundProperty = new DependencyProperty();
 		public Brush Foreground { get => (Brush)GetValue(ForegroundProperty); set => SetValue(ForegroundProperty, value); }
 	}
 
@@ -52,15 +52,11 @@ namespace System.Windows.Documents
 		internal override string Content => "\uFFFC";
 	}
 
-	public class TextElementCollection<T> : Collection<T> where T : TextElement
+	public sealed class InlineCollection : Collection<Inline>
 	{
 	}
 
-	public sealed class InlineCollection : TextElementCollection<Inline>
-	{
-	}
-
-	public sealed class BlockCollection : TextElementCollection<Block>
+	public sealed class BlockCollection : Collection<Block>
 	{
 		private readonly RichTextBox _owner;
 		internal BlockCollection(RichTextBox owner) { _owner = owner; }
@@ -71,19 +67,6 @@ namespace System.Windows.Documents
 				throw new ArgumentNullException(nameof(item));
 			item.Owner = _owner;
 			base.InsertItem(index, item);
-		}
-
-		protected override void RemoveItem(int index)
-		{
-			this[index].Owner = null;
-			base.RemoveItem(index);
-		}
-
-		protected override void ClearItems()
-		{
-			foreach (var block in this)
-				block.Owner = null;
-			base.ClearItems();
 		}
 	}
 

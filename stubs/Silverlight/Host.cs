@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -29,7 +28,6 @@ namespace Silverlight.StandIn
 		public static Uri XapSource { get; set; }
 		public static string IsolatedStorageRoot { get; set; }
 		public static long IsolatedStorageQuota { get; set; }
-		public static bool AllowQuotaIncrease { get; set; }
 		public static IList<string> MessageBoxes { get; } = new List<string>();
 		public static IList<Uri> Navigations { get; } = new List<Uri>();
 		public static IList<string> Evals { get; } = new List<string>();
@@ -66,7 +64,6 @@ namespace Silverlight.StandIn
 			PluginId = "silverlightControlHost";
 			XapSource = new Uri("http://127.0.0.1/ClientBin/DataVerification.xap");
 			IsolatedStorageQuota = 1048576;
-			AllowQuotaIncrease = true;
 		}
 
 		public static void SetScriptFunction(string name, Func<object[], object> fn) => _scripts[name] = fn;
@@ -83,7 +80,6 @@ namespace Silverlight.StandIn
 		public static T Start<T>() where T : Application, new()
 		{
 			T app = null;
-			Deployment.Current.Dispatcher.Thread = Thread.CurrentThread;
 			Dispatcher.Run(() => { app = new T(); app.RaiseStartup(); });
 			CheckPage();
 			return app;
@@ -92,7 +88,6 @@ namespace Silverlight.StandIn
 		public static bool Pump(Func<bool> until = null, int timeoutMs = 10000)
 		{
 			Dispatcher dispatcher = Deployment.Current.Dispatcher;
-			dispatcher.Thread = Thread.CurrentThread;
 			long start = Environment.TickCount64, lastRun = start;
 			while (true) {
 				if (until != null && until())

@@ -6,7 +6,7 @@ namespace System.Windows.Input
 {
 	public enum Key
 	{
-		None = 0, Back = 1, Tab = 2, Enter = 3, Space = 9, PageUp = 10, PageDown = 11, End = 12, Home = 13,
+		Back = 1, Tab = 2, Enter = 3, Space = 9, PageUp = 10, PageDown = 11, End = 12, Home = 13,
 		Left = 14, Up = 15, Right = 16, Down = 17, Insert = 18, Delete = 19,
 		A = 30, C = 32, F = 35, G = 36, H = 37, I = 38, T = 49, V = 51, Z = 55, F2 = 57
 	}
@@ -55,15 +55,13 @@ namespace System.Windows.Input
 
 	public sealed class Cursor
 	{
-		private readonly string _name;
-		internal Cursor(string name) { _name = name; }
-		public override string ToString() => _name;
+		internal Cursor() { }
 	}
 
 	public static class Cursors
 	{
-		public static Cursor Arrow { get; } = new Cursor("Arrow");
-		public static Cursor Hand { get; } = new Cursor("Hand");
-		public static Cursor Wait { get; } = new Cursor("Wait");
+		public static Cursor Arrow { get; } = new Cursor();
+		public static Cursor Hand { get; } = new Cursor();
+		public static Cursor Wait { get; } = new Cursor();
 	}
 }

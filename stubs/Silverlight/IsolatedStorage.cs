@@ -27,8 +27,6 @@ namespace System.IO.IsolatedStorage
 		{
 			if (newQuotaSize <= Quota)
 				throw new ArgumentException("The new quota must be larger than the old quota.", "newQuotaSize");
-			if (!Host.AllowQuotaIncrease)
-				return false;
 			Host.IsolatedStorageQuota = newQuotaSize;
 			return true;
 		}

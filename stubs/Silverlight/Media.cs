@@ -1,6 +1,5 @@
 // Stand-in for Silverlight 5 (System.Windows.Media and .Imaging); not Silverlight. Nothing is rendered.
 using System;
-using System.Globalization;
 using System.IO;
 
 namespace System.Windows.Media
@@ -16,7 +15,6 @@ namespace System.Windows.Media
 		public static bool operator !=(Color x, Color y) => !(x == y);
 		public override bool Equals(object o) => o is Color c && this == c;
 		public override int GetHashCode() => (A << 24) | (R << 16) | (G << 8) | B;
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
 	}
 
 	public sealed class Colors
@@ -49,11 +47,7 @@ namespace System.Windows.Media
 
 	public enum Stretch { None = 0, Uniform = 2 }
 
-	public abstract class Geometry : DependencyObject
-	{
-	}
-
-	public sealed class RectangleGeometry : Geometry
+	public sealed class RectangleGeometry : DependencyObject
 	{
 		public Rect Rect { get; set; }
 	}
@@ -85,8 +79,7 @@ namespace System.Windows.Media.Imaging
 
 	public sealed class BitmapImage : BitmapSource
 	{
-		public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-		public Uri UriSource { get; set; }
+		public BitmapImage(Uri uriSource) { }
 	}
 
 	public sealed class WriteableBitmap : BitmapSource

@@ -6,12 +6,10 @@ namespace System.Windows
 {
 	public enum MessageBoxButton { OK = 0 }
 
-	public enum MessageBoxResult { None = 0, OK = 1 }
+	public enum MessageBoxResult { OK = 1 }
 
 	public static class MessageBox
 	{
-		public static MessageBoxResult Show(string messageBoxText) => Show(messageBoxText, string.Empty, MessageBoxButton.OK);
-
 		public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
 		{
 			Host.MessageBoxes.Add(messageBoxText);

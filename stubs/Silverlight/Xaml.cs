@@ -16,9 +16,7 @@ namespace System.Windows
 		private const string Presentation = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
 		private const BindingFlags OwnMethods = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
-		private static readonly string[] PresentationNamespaces = {
-			"System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows.Shapes", "System.Windows.Documents",
-			"System.Windows.Media", "System.Windows.Media.Imaging", "System.Windows.Input", "System.Windows" };
+		private static readonly string[] PresentationNamespaces = { "System.Windows.Controls", "System.Windows.Media", "System.Windows" };
 
 		internal static void Load(object component, Uri resourceLocator)
 		{
@@ -89,7 +87,7 @@ namespace System.Windows
 
 		private static void loadResources(object component, XElement resources)
 		{
-			ResourceDictionary dictionary = component is Application application ? application.Resources : (component as FrameworkElement)?.Resources;
+			ResourceDictionary dictionary = (component as Application)?.Resources;
 			foreach (XElement element in resources.Elements()) {
 				string key = (string)element.Attribute(X + "Key");
 				Type type = resolve(element.Name);
@@ -98,18 +96,10 @@ namespace System.Windows
 				if (type == null)
 					throw new InvalidOperationException("Unknown XAML element " + element.Name);
 				object value = Activator.CreateInstance(type);
-				if (value is Style style)
-					style.TargetType = resolve(typeName(element, (string)element.Attribute("TargetType")));
-				else if (value is SolidColorBrush brush)
+				if (value is SolidColorBrush brush)
 					brush.Color = parseColor((string)element.Attribute("Color"));
 				dictionary[key] = value;
 			}
-		}
-
-		private static XName typeName(XElement context, string name)
-		{
-			int colon = name.IndexOf(':');
-			return colon < 0 ? context.GetDefaultNamespace() + name : context.GetNamespaceOfPrefix(name.Substring(0, colon)) + name.Substring(colon + 1);
 		}
 
 		private static Type resolve(XName name)
@@ -124,15 +114,7 @@ namespace System.Windows
 
 		private static Color parseColor(string text)
 		{
-			if (text == null || !text.StartsWith("#")) {
-				PropertyInfo named = text == null ? null : typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-				if (named == null)
-					throw new FormatException("Unknown color " + text);
-				return (Color)named.GetValue(null);
-			}
 			uint value = uint.Parse(text.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-			if (text.Length == 7)
-				value |= 0xFF000000;
 			return Color.FromArgb((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
 		}
 	}
