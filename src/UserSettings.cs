@@ -16,6 +16,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private bool _isInsertCursorInFieldEditor = true;
 		private bool _isMultipleSelectionForCheckmarks;
+		private bool _isServerSaveUnderWay;
+		private bool _isServerSaveWaiting;
 		private int _pageImageZoomPercentage = 100;
 		private bool _selectFirstUncertainCharacter;
 		private bool _selectWholeFieldText;
@@ -121,9 +123,33 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 				return;
 			field = value;
 			saveToIsolatedStorage();
+			saveToServer();
+		}
+
+		/// <summary>
+		/// One SaveUserSettings is under way at a time, so the server keeps the settings last set:
+		/// a change meanwhile is sent, as the settings are then, once it has completed.
+		/// </summary>
+		private void saveToServer()
+		{
+			if( _isServerSaveUnderWay ) {
+				_isServerSaveWaiting = true;
+				return;
+			}
+			_isServerSaveUnderWay = true;
 			ServerActionRequest request = new ServerActionRequest( ServerAction.SaveUserSettings,
 				HttpUtility.UrlEncode( toXml().ToString( SaveOptions.DisableFormatting ) ) );
+			request.ServerActionCompleted += serverSettingsSaved;
 			request.DoAction();
+		}
+
+		private void serverSettingsSaved( object sender, ServerActionCompletedEventArgs e )
+		{
+			_isServerSaveUnderWay = false;
+			if( _isServerSaveWaiting ) {
+				_isServerSaveWaiting = false;
+				saveToServer();
+			}
 		}
 
 		/// <summary>

@@ -95,7 +95,8 @@ public class StageTests
 		TestHost.Reset();
 		TestHost.Start(() => Host.Page is GroupVerification);
 		App.CurrentSettings.PageImageZoomPercentage = 150;
-		Assert.True(Host.Pump(() => TestHost.Recorded("settings-7.txt").Contains("<PageImageZoomPercentage>150<")));
+		App.CurrentSettings.SelectWholeFieldText = true;
+		Assert.True(Host.Pump(() => TestHost.Recorded("settings-7.txt").Contains("<SelectWholeFieldText>true<")));
 		string onServer = TestHost.Recorded("settings-7.txt");
 
 		TestHost.Reset(clearStorage: false);
@@ -109,6 +110,20 @@ public class StageTests
 		TestHost.Start(() => App.CurrentSettings?.PageImageZoomPercentage == 150);
 		Assert.Equal(1, requests("action=LoadUserSettings"));
 		Assert.Contains("<PageImageZoomPercentage>150<", File.ReadAllText(Path.Combine(Host.IsolatedStorageRoot, "UserSettings.xml")));
+
+		// One OK that switches the selection mode sets two settings: the second is sent once the first is saved.
+		Assert.True(Host.Pump(() => Host.Page is GroupVerification));
+		mouseDown((UIElement)((GroupVerification)Host.Page).FindName("_settingsLink"));
+		var window = Host.OpenWindows.OfType<SettingsChildWindow>().Single();
+		((RadioButton)window.FindName("SelectFirstUncertain")).IsChecked = true;
+		((RadioButton)window.FindName("SelectWholeText")).IsChecked = false; // the stand-in applies no GroupName
+		Host.Click((Button)window.FindName("OkButton"));
+		Assert.True(SpinWait.SpinUntil(() => TestHost.Recorded("settings-7.txt").Contains("<SelectFirstUncertainCharacter>true<"), 10000));
+		Thread.Sleep(200);
+		Assert.Contains("<SelectWholeFieldText>true<", TestHost.Recorded("settings-7.txt"));
+		Assert.True(Host.Pump(() => TestHost.Recorded("settings-7.txt").Contains("<SelectWholeFieldText>false<")));
+		Host.Pump();
+		Assert.Contains("<SelectFirstUncertainCharacter>true</SelectFirstUncertainCharacter><SelectWholeFieldText>false<", TestHost.Recorded("settings-7.txt"));
 	}
 
 	[Fact]
