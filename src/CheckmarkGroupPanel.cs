@@ -156,7 +156,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private void checkmarkGroupPageImageLoaded( object sender, LoadPageImageEventArgs e )
 		{
-			createCheckmarkImages( e.PageImage );
+			// A page asked for by a group shown earlier is not the current group's page.
+			if( e.PageImage.Id == _currentState.CurrentField.ContextRectangles[ 0 ].PageId )
+				createCheckmarkImages( e.PageImage );
 		}
 
 		/// <summary>

@@ -9,12 +9,16 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
   public class CheckmarkRadioButton : RadioButton
   {
     /// <summary>
-    /// Tab presses are ignored here and not passed to the base RadioButton.
+    /// Tab presses are marked handled here, so focus does not move, and not passed to the base
+    /// RadioButton.
     /// </summary>
     protected override void OnKeyDown(KeyEventArgs e)
     {
       if (e.Key == Key.Tab)
+      {
+        e.Handled = true;
         return;
+      }
 
       base.OnKeyDown(e);
     }

@@ -608,6 +608,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			// untouched.
 			switch( cancelPrompt.Result ) {
 				case CancelPromptResult.SaveChanges:
+					_blockPanel.SaveUserChanges();
 					App.CurrentTask.SaveChangesAndCancelTask();
 					break;
 				case CancelPromptResult.DoNotSaveChanges:
@@ -643,6 +644,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					// user-initiated event, so the save only happens if space already suffices;
 					// otherwise the prompt names the storage error.
 					if( isolatedStorage.AvailableFreeSpace >= 2 * App.CurrentTask.XmlSize ) {
+						_blockPanel.SaveUserChanges();
 						App.CurrentTask.SaveXmlToIsolatedStorage( isolatedStorage );
 					} else {
 						saveError = string.Format( StringRes.StorageError, StringRes.IncreaseQuota );
@@ -766,6 +768,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			DiscardPromptChildWindow discardPrompt = ( DiscardPromptChildWindow )sender;
 			// DialogResult is a nullable bool; only an explicit true discards the task.
 			if( discardPrompt.DialogResult == true ) {
+				_blockPanel.SaveUserChanges();
 				App.CurrentTask.Discard();
 			}
 		}

@@ -134,8 +134,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                     break;
 
                 case Shortcut.ShiftEnter:
-                    // Uses the Ctrl+Enter prompt string.
-                    initKeysAndPrompt(Key.Enter, ModifierKeys.Shift, StringRes.CtrlEnterHotKey);
+                    initKeysAndPrompt(Key.Enter, ModifierKeys.Shift, StringRes.ShiftEnterHotKey);
                     break;
 
                 case Shortcut.CtrlAltI:

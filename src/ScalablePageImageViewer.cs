@@ -21,6 +21,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
     private Rect _contextRect = Rect.Empty;
     private Rect _objectRect = Rect.Empty;          // Zoomed rects of highlights
+    private string _pageId;                         // Page of the latest draw
 
     public const int ScrollPadding = 30;
     private const int MinObjectRectSize = 20;
@@ -70,6 +71,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
       // Zoomed rects are computed before the image is fetched so that both the cached path and the
       // asynchronous load callback draw with the same rects.
       calculateZoomedRects(contextRect, objectRect);
+      _pageId = pageId;
       
       PageImage image = App.CurrentTask.PageImages.GetPageImage(pageId);
       if (image != null)
@@ -129,7 +131,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
     /// </summary>
     private void pageImageLoaded(object sender, LoadPageImageEventArgs e)
     {
-      drawPageAndHighlights(e.PageImage);
+      // A page asked for by an earlier draw is not drawn over the latest one.
+      if (e.PageImage.Id == _pageId)
+        drawPageAndHighlights(e.PageImage);
     }
 
     /// <summary>

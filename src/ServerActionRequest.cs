@@ -36,12 +36,22 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		void fillRequestBody( IAsyncResult result ) 
 		{
 			WebRequest request = ( WebRequest )result.AsyncState;
-			using( Stream stream = request.EndGetRequestStream( result ) ) {
-				using( StreamWriter writer = new StreamWriter( stream ) ) {
-					writer.Write( string.Format(
-						NonLocalizedStrings.ServerActionRequestFormat,
-						_action.ToString(), _argument ) );
+			try {
+				using( Stream stream = request.EndGetRequestStream( result ) ) {
+					using( StreamWriter writer = new StreamWriter( stream ) ) {
+						writer.Write( string.Format(
+							NonLocalizedStrings.ServerActionRequestFormat,
+							_action.ToString(), _argument ) );
+					}
 				}
+			} catch( Exception ex ) {
+				// A server that cannot be reached is reported to the caller like a failed response.
+				App.CurrentDispatcher.BeginInvoke( () => {
+					if( ServerActionCompleted != null ) {
+						ServerActionCompleted( this, new ServerActionCompletedEventArgs( null, ex ) );
+					}
+				} );
+				return;
 			}
 			// The response is requested only after the body writer and stream are disposed, so the
 			// whole body has been flushed before sending.

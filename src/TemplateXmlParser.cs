@@ -197,10 +197,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 				return null;
 			}
 			double value;
-			// Without a format provider, TryParse uses the current culture's number format. The
-			// same template text can therefore parse differently, or not at all, on machines with
-			// different regional settings.
-			if ( double.TryParse( valueString, out value ) )
+			// The template's numbers are read in the invariant format, whatever the machine's
+			// regional settings.
+			if ( double.TryParse( valueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value ) )
 			{
 				return value;
 			}
@@ -285,8 +284,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			}
 			DateTime value;
 			// The bound must match DocumentXmlSchema.XmlDateTimeFormat exactly, read with the
-			// current UI culture. Any other layout yields null, the same as no bound.
-			if ( DateTime.TryParseExact( valueString, DocumentXmlSchema.XmlDateTimeFormat, CultureInfo.CurrentUICulture, System.Globalization.DateTimeStyles.None, out value ) )
+			// invariant culture. Any other layout yields null, the same as no bound.
+			if ( DateTime.TryParseExact( valueString, DocumentXmlSchema.XmlDateTimeFormat, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out value ) )
 			{
 				return value;
 			}

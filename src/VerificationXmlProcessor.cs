@@ -887,11 +887,11 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             operatorElement.SetAttributeValue(TaskXmlSchema.SessionIdKey, App.CurrentTask.TaskInformation.SessionId.ToString());
             operatorElement.SetAttributeValue(TaskXmlSchema.TaskIdKey, App.CurrentTask.TaskInformation.TaskId.ToString());
             operatorElement.SetAttributeValue(TaskXmlSchema.WorkstationKey, App.CurrentTask.TaskInformation.ClientComputer);
-            // The timestamp is built from local time in the schema's format; DateTime.Now is read
-            // separately for each part, so values read across a second or day boundary can mix.
+            // The timestamp is built from local time in the schema's format, read once for all parts.
+            DateTime now = DateTime.Now;
             operatorElement.SetAttributeValue(TaskXmlSchema.DateTimeKey,
-                string.Format(TaskXmlSchema.DateTimeFormat, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day,
-                DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second));
+                string.Format(TaskXmlSchema.DateTimeFormat, now.Year, now.Month, now.Day,
+                now.Hour, now.Minute, now.Second));
 
             rootElement.Add(operatorElement);
         }

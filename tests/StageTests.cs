@@ -37,11 +37,6 @@ public class StageTests
 	static XElement fields(string mode, params XElement[] objects) =>
 		new XElement(T + "VerificationGroup", new XAttribute("Description", mode), new XAttribute("VerificationMode", mode), objects);
 
-	// The stand-in has no operator mouse; its event is raised as Silverlight would on a click.
-	static void mouseDown(UIElement element) =>
-		((MouseButtonEventHandler)typeof(UIElement).GetField("MouseLeftButtonDown", BindingFlags.Instance | BindingFlags.NonPublic)
-			.GetValue(element))?.Invoke(element, new MouseButtonEventArgs());
-
 	static int requests(string text) => TestHost.Recorded("requests.log").Split('\n').Count(l => l.Contains(text));
 
 	[Fact]
@@ -113,7 +108,7 @@ public class StageTests
 
 		// One OK that switches the selection mode sets two settings: the second is sent once the first is saved.
 		Assert.True(Host.Pump(() => Host.Page is GroupVerification));
-		mouseDown((UIElement)((GroupVerification)Host.Page).FindName("_settingsLink"));
+		TestHost.MouseDown((UIElement)((GroupVerification)Host.Page).FindName("_settingsLink"));
 		var window = Host.OpenWindows.OfType<SettingsChildWindow>().Single();
 		((RadioButton)window.FindName("SelectFirstUncertain")).IsChecked = true;
 		((RadioButton)window.FindName("SelectWholeText")).IsChecked = false; // the stand-in applies no GroupName
@@ -135,11 +130,15 @@ public class StageTests
 		File.Copy(Path.Combine(TestHost.Data, "pages", "501_1_blackWhitePageImage.png"), Path.Combine(TestHost.Data, "pages", "502_1_blackWhitePageImage.png"));
 		TestHost.Start(() => App.CurrentTask?.PageImages.GetPageImage("501") != null);
 		PageImageCollection images = App.CurrentTask.PageImages;
-		var viewer = new ScalablePageImageViewer(new Border(), new ScrollViewer(), new Canvas(), new Image(), new RectangleGeometry(), null, new RectangleGeometry());
+		var shown = new Image();
+		var viewer = new ScalablePageImageViewer(new Border(), new ScrollViewer(), new Canvas(), shown, new RectangleGeometry(), null, new RectangleGeometry());
 		Rect region = new Rect(20, 70, 140, 30);
 		PageImage blackWhite = images.GetPageImage("501");
-		viewer.Draw("501", region, region);
 		viewer.Draw("502", region, region);
+		viewer.Draw("501", region, region);
+		// page 502 comes after page 501 was drawn from the cache, and is not drawn over it
+		Assert.True(Host.Pump(() => images.GetPageImage("502") != null));
+		Assert.Equal("501", shown.Tag);
 		images.ShouldUseColorImages = true;
 		viewer.Draw("501", region, region);
 		viewer.Draw("502", region, region);
@@ -167,9 +166,17 @@ public class StageTests
 	[Fact]
 	public void CheckmarkPageSwitchesSelectionModeAndConfirmingTheLastGroupMovesToFields()
 	{
-		TestHost.Reset();
+		// A second group, on page 502, after Payment.
+		XDocument xml = TestHost.SampleTask();
+		xml.Descendants(T + "Page").Single().AddAfterSelf(new XElement(T + "Page", new XAttribute("Id", "502"), new XAttribute("PageVersion", "1"), new XAttribute("HasColorImage", "false")));
+		XElement onPage502 = copy(obj(xml, "F4"), "F9");
+		foreach (XAttribute pageId in onPage502.Descendants().Attributes("PageId"))
+			pageId.Value = "502";
+		obj(xml, "F4").AddAfterSelf(onPage502);
+		TestHost.Reset(xml);
+		File.Copy(Path.Combine(TestHost.Data, "pages", "501_1_blackWhitePageImage.png"), Path.Combine(TestHost.Data, "pages", "502_1_blackWhitePageImage.png"));
 		TestHost.Start(() => Host.Page is GroupVerification);
-		CheckmarkGroupObject payment = App.CurrentTask.CheckmarkSets.Single().CheckmarkGroups.Single();
+		CheckmarkGroupObject payment = App.CurrentTask.CheckmarkSets.Single().CheckmarkGroups.First();
 		App.ChangeVerificationStage(VerificationStage.CheckmarkGroupVerification);
 		StackPanel panel = null;
 		Assert.True(Host.Pump(() => (panel = (Host.Page as CheckmarkVerification)?.FindName("_checkmarkGroupPanel") as StackPanel)?.Children.Count == 2));
@@ -177,17 +184,28 @@ public class StageTests
 		var link = (TextBlock)page.FindName("selectionModeLink");
 		TextBlock name(int i) => (TextBlock)((StackPanel)panel.Children[i]).Children[2];
 
-		mouseDown(link);
+		TestHost.MouseDown(link);
 		Assert.True(App.CurrentSettings.IsMultipleSelectionForCheckmarks);
 		Assert.Equal("Multiple selection", link.Text);
-		mouseDown(name(1));
+		TestHost.MouseDown(name(1));
 		Assert.Equal(new[] { true, true }, payment.Checkmarks.Select(c => c.IsChecked));
-		mouseDown(link);
+		TestHost.MouseDown(link);
 		Assert.False(App.CurrentSettings.IsMultipleSelectionForCheckmarks);
-		mouseDown(name(1));
+		TestHost.MouseDown(name(1));
 		Assert.Equal(new[] { false, true }, payment.Checkmarks.Select(c => c.IsChecked));
 
+		// Back from the group on page 502 before that page comes: its late page is not cut into Payment's marks.
+		Host.Click((Button)page.FindName("nextFieldButton"));
+		Host.Click((Button)page.FindName("prevFieldButton"));
+		ImageSource mark() => ((Image)((StackPanel)panel.Children[0]).Children[0]).Source;
+		ImageSource cut = mark();
+		Assert.True(Host.Pump(() => App.CurrentTask.PageImages.GetPageImage("502") != null));
+		Host.Pump();
+		Assert.Same(cut, mark());
+
 		var confirm = (Button)page.FindName("confirmFieldButton");
+		Assert.True(Host.Pump(() => confirm.IsEnabled));
+		Host.Click(confirm);
 		Assert.True(Host.Pump(() => confirm.IsEnabled));
 		Host.Click(confirm);
 		Assert.True(Host.Pump(() => Host.Page is ContextVerification));

@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Linq;
 using Silverlight.StandIn;
@@ -40,6 +41,16 @@ public class TaskActionTests
 		symbol.State = VerificationObjectState.Corrected;
 		field("F1").Text = "John Smith";
 		field("F1").State = VerificationObjectState.Confirmed;
+	}
+
+	// On the field page the operator types over the name's uncertain "0", and does not move on.
+	static ContextVerification typeIntoName()
+	{
+		App.ChangeVerificationStage(VerificationStage.ContextVerification);
+		StackPanel editors = null;
+		pumpTo(() => (editors = (Host.Page as ContextVerification)?.FindName("_fieldBlockPanel") as StackPanel)?.Children.Count > 0);
+		((FieldBlockTextEditor)editors.Children[0]).Blocks.OfType<Paragraph>().First().Inlines.OfType<Run>().Single(r => r.Text == "0").Text = "o";
+		return (ContextVerification)Host.Page;
 	}
 
 	static void writeTaskFiles()
@@ -118,6 +129,13 @@ public class TaskActionTests
 			}
 			Assert.DoesNotContain("closed", TestHost.Recorded("task-events.log"));
 		}
+
+		// cancelled from the field page, saving: what is typed into the current field is saved too
+		start();
+		TestHost.MouseDown((UIElement)typeIntoName().FindName("cancelTaskTextBlock"));
+		Host.Click((Button)Host.OpenWindows.OfType<CancelPromptChildWindow>().Single().FindName("_yesButton"));
+		pumpTo(() => navigated("GetTask.aspx"));
+		Assert.Equal("John Smith", (string)savedObject("F1").Descendants(D + "TextValue").Single().Attribute("Text"));
 	}
 
 	[Fact]
@@ -229,6 +247,13 @@ public class TaskActionTests
 		Assert.Contains(Host.Evals, e => e.Contains("window.closeWelleLiaSession = function"));
 		Host.Exit();
 		Assert.Equal("id=1", Assert.Single(closed));
+
+		// the browser is closed on the field page: the copy kept for the next run has what is typed into the current field
+		start();
+		ContextVerification fieldPage = typeIntoName();
+		Assert.Same(fieldPage, Host.ScriptableObjects.Single(p => p.Key == ContextVerification.ScriptableObjectName).Value);
+		Assert.Equal(StringRes.ClosePrompt, fieldPage.OnBeforeUnload());
+		Assert.Contains("Text=\"John Smith\"", File.ReadAllText(iso(VerificationTask.XmlFile)));
 	}
 
 	[Fact]

@@ -29,7 +29,7 @@ public class TemplateTests
 		new XElement(Ft + S.SectionNode, new XAttribute(S.IdKey, 1), new XAttribute(S.NameKey, "Head"), new XAttribute(S.TypeKey, S.SectionValue),
 			field(1, "Name", S.TextValue, value(S.TextValue, false, spec(S.TemplateTextNode, (S.MaxLengthKey, 40)))),
 			field(2, "Amount", S.NumberValue, value(S.NumberValue, false, spec(S.TemplateNumericNode,
-				(S.IsIntegerKey, true), (S.MinValueKey, 0), (S.MaxValueKey, 1000)), true)),
+				(S.IsIntegerKey, true), (S.MinValueKey, 0), (S.MaxValueKey, 1000.5)), true)),
 			field(3, "Date", S.DateTimeValue, value(S.DateTimeValue, false, new XElement(Ft + S.TemplateDateTimeNode,
 				spec(S.TemplateDateTimeFormatNode, (S.IncludeDateKey, true), (S.DateComponentOrderKey, S.MonthDayYearValue),
 					(S.DateSeparatorKey, "/"), (S.IncludeTimeKey, false), (S.TimeSeparatorKey, ":"))))),
@@ -53,10 +53,11 @@ public class TemplateTests
 		return task;
 	}
 
-	static void start(XDocument cached = null, bool clearStorage = true)
+	static void start(XDocument cached = null, bool clearStorage = true, string language = "en-US")
 	{
 		TestHost.Reset(task(), clearStorage);
 		Host.Attributes["CheckClientFormatErrors"] = "True";
+		Host.Attributes["language"] = language;
 		if (cached != null) {
 			Directory.CreateDirectory(Path.GetDirectoryName(cachePath()));
 			cached.Save(cachePath());
@@ -82,7 +83,7 @@ public class TemplateTests
 			head.Children.Skip(3).Take(3).Select(g => Assert.Single(g.Children).Type));
 		Assert.All(head.Children, f => Assert.Same(head, f.Parent));
 		var amount = (TemplateNumericField)head.Children.ElementAt(1);
-		Assert.Equal((true, 0d, 1000d, true, false), (amount.IsInteger, amount.MinValue, amount.MaxValue, amount.TreatErrorsAsWarnings, amount.CanBeEmpty));
+		Assert.Equal((true, 0d, 1000.5d, true, false), (amount.IsInteger, amount.MinValue, amount.MaxValue, amount.TreatErrorsAsWarnings, amount.CanBeEmpty));
 		var date = Assert.Single(((TemplateDateTimeField)head.Children.ElementAt(2)).DateTimeFormats);
 		Assert.Equal("MM/dd/yyyy", date.CreateFormatString());
 		Assert.Equal(40, ((TemplateTextField)head.Children.First()).MaxLength);
@@ -94,6 +95,10 @@ public class TemplateTests
 		Assert.True(FormatErrorChecker.CheckField(fields["Amount"], out message));
 		Assert.True(FormatErrorChecker.CheckField(fields["Date"], out message));
 		Assert.Equal("", message);
+
+		// Where the decimal separator is a comma, the template's bound reads the same.
+		start(template(), language: "de-DE");
+		Assert.Equal(1000.5d, ((TemplateNumericField)Assert.Single(App.CurrentTask.Templates).Value.Sections.Single().Children.ElementAt(1)).MaxValue);
 	}
 
 	[Fact]

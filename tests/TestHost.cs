@@ -60,6 +60,11 @@ public static class TestHost
 
 	public static XDocument SampleTask() => XDocument.Load(Path.Combine(Root, "stubs", "Server", "data", "task-1001.xml"));
 
+	// The stand-in has no operator mouse; its event is raised as Silverlight would on a click.
+	public static void MouseDown(System.Windows.UIElement element) =>
+		((System.Windows.Input.MouseButtonEventHandler)typeof(System.Windows.UIElement).GetField("MouseLeftButtonDown", BindingFlags.Instance | BindingFlags.NonPublic)
+			.GetValue(element))?.Invoke(element, new System.Windows.Input.MouseButtonEventArgs());
+
 	/// <summary>What the server recorded in one of its files, or "" when it wrote none.</summary>
 	public static string Recorded(string file) => File.Exists(Path.Combine(Data, file)) ? File.ReadAllText(Path.Combine(Data, file)) : "";
 

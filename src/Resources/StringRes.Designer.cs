@@ -415,6 +415,12 @@ namespace Torlatix.WelleLia.WebStations.DataVerification.Resources {
             }
         }
         
+        public static string ShiftEnterHotKey {
+            get {
+                return ResourceManager.GetString("ShiftEnterHotKey", resourceCulture);
+            }
+        }
+        
         public static string ShiftHomeHotKey {
             get {
                 return ResourceManager.GetString("ShiftHomeHotKey", resourceCulture);
