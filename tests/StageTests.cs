@@ -1,7 +1,5 @@
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
 using Silverlight.StandIn;
@@ -36,6 +34,14 @@ public class StageTests
 
 	static XElement fields(string mode, params XElement[] objects) =>
 		new XElement(T + "VerificationGroup", new XAttribute("Description", mode), new XAttribute("VerificationMode", mode), objects);
+
+	// The task with a second page, 502 (no colour image), whose image is a copy of 501's.
+	static void resetWithPage502(XDocument xml)
+	{
+		xml.Descendants(T + "Page").Single().AddAfterSelf(new XElement(T + "Page", new XAttribute("Id", "502"), new XAttribute("PageVersion", "1"), new XAttribute("HasColorImage", "false")));
+		TestHost.Reset(xml);
+		File.Copy(Path.Combine(TestHost.Data, "pages", "501_1_blackWhitePageImage.png"), Path.Combine(TestHost.Data, "pages", "502_1_blackWhitePageImage.png"));
+	}
 
 	static int requests(string text) => TestHost.Recorded("requests.log").Split('\n').Count(l => l.Contains(text));
 
@@ -125,9 +131,7 @@ public class StageTests
 	public void PageImagesComeInTheTasksStreamsAreCachedAndAMissingOneIsReportedOnce()
 	{
 		XDocument xml = TestHost.SampleTask();
-		xml.Descendants(T + "Page").Single().AddAfterSelf(new XElement(T + "Page", new XAttribute("Id", "502"), new XAttribute("PageVersion", "1"), new XAttribute("HasColorImage", "false")));
-		TestHost.Reset(xml);
-		File.Copy(Path.Combine(TestHost.Data, "pages", "501_1_blackWhitePageImage.png"), Path.Combine(TestHost.Data, "pages", "502_1_blackWhitePageImage.png"));
+		resetWithPage502(xml);
 		TestHost.Start(() => App.CurrentTask?.PageImages.GetPageImage("501") != null);
 		PageImageCollection images = App.CurrentTask.PageImages;
 		var shown = new Image();
@@ -168,13 +172,11 @@ public class StageTests
 	{
 		// A second group, on page 502, after Payment.
 		XDocument xml = TestHost.SampleTask();
-		xml.Descendants(T + "Page").Single().AddAfterSelf(new XElement(T + "Page", new XAttribute("Id", "502"), new XAttribute("PageVersion", "1"), new XAttribute("HasColorImage", "false")));
 		XElement onPage502 = copy(obj(xml, "F4"), "F9");
 		foreach (XAttribute pageId in onPage502.Descendants().Attributes("PageId"))
 			pageId.Value = "502";
 		obj(xml, "F4").AddAfterSelf(onPage502);
-		TestHost.Reset(xml);
-		File.Copy(Path.Combine(TestHost.Data, "pages", "501_1_blackWhitePageImage.png"), Path.Combine(TestHost.Data, "pages", "502_1_blackWhitePageImage.png"));
+		resetWithPage502(xml);
 		TestHost.Start(() => Host.Page is GroupVerification);
 		CheckmarkGroupObject payment = App.CurrentTask.CheckmarkSets.Single().CheckmarkGroups.First();
 		App.ChangeVerificationStage(VerificationStage.CheckmarkGroupVerification);
