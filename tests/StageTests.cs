@@ -177,7 +177,7 @@ public class StageTests
 			pageId.Value = "502";
 		obj(xml, "F4").AddAfterSelf(onPage502);
 		resetWithPage502(xml);
-		TestHost.Start(() => Host.Page is GroupVerification);
+		TestHost.Start(() => Host.Page is GroupVerification && App.CurrentTask.PageImages.GetPageImage("501") != null);
 		CheckmarkGroupObject payment = App.CurrentTask.CheckmarkSets.Single().CheckmarkGroups.First();
 		App.ChangeVerificationStage(VerificationStage.CheckmarkGroupVerification);
 		StackPanel panel = null;
