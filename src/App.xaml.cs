@@ -247,7 +247,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 		private void applicationStarted(Object sender, StartupEventArgs e) {
 			HtmlDocument doc = HtmlPage.Document;
 			HtmlElement body = doc.Body;
-			String attrLanguage = (String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"language"});
+			String attrLanguage = (String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.LanguageAttribute});
 
 			// The page must supply a valid culture name; an invalid or missing one throws here,
 			// before any UI exists.
@@ -255,20 +255,20 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 			Thread.CurrentThread.CurrentCulture = new CultureInfo(attrLanguage);
 
 			_userToken = (String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"token"});
-			_databaseGuid = (String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"DatabaseGuid"});
+			_databaseGuid = (String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.DatabaseGuidAttribute});
 
-			String dateTimeFormatsSeparator = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"DateTimeFormatsSeparator"}));
-			String dtFormats = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"DateTimeFormats"}));
+			String dateTimeFormatsSeparator = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.DateTimeFormatsSeparatorAttribute}));
+			String dtFormats = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.DateTimeFormatsAttribute}));
 			FormatErrorChecker.DateTimeFormatTip = dtFormats;
 			// Formats come HTML-encoded from the page and are split on a page-supplied separator.
 			// Empty entries are dropped.
 			FormatErrorChecker.DateTimeFormatList = dtFormats.Split(new String[] {dateTimeFormatsSeparator}, StringSplitOptions.RemoveEmptyEntries);
 			
-			String dateFormats = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"DateFormats"}));
+			String dateFormats = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.DateFormatsAttribute}));
 			FormatErrorChecker.DateFormatTip = dateFormats;
 			FormatErrorChecker.DateFormatList = dateFormats.Split(new String[] {dateTimeFormatsSeparator}, StringSplitOptions.RemoveEmptyEntries);
 
-			String timeFormats = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {"TimeFormats"}));
+			String timeFormats = HttpUtility.HtmlDecode((String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.TimeFormatsAttribute}));
 			FormatErrorChecker.TimeFormatTip = timeFormats;
 			FormatErrorChecker.TimeFormatList = timeFormats.Split(new String[] {dateTimeFormatsSeparator}, StringSplitOptions.RemoveEmptyEntries);
 			

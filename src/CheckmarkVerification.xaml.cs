@@ -56,7 +56,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			_currentState.CurrentFieldIndexChanging += new EventHandler( currentFieldIndexChanging );
 			_currentState.CurrentFieldIndexChanged += new EventHandler( currentFieldIndexChanged );
 			App.CurrentTask.TaskStatistics.StatisticsChanged += new EventHandler( taskStatisticsChanged );
-			_enterTimer.Interval = TimeSpan.FromMilliseconds( 500 );
+			_enterTimer.Interval = TimeSpan.FromMilliseconds( Constants.EnterTimerIntervalInMilliSeconds );
 			_enterTimer.Tick += new EventHandler( enterTimerFired );
 		}
 
@@ -130,7 +130,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		private void showHidePageImagePanel( bool show )
 		{
 			App.CurrentSettings.ShowPageImagePane = show;
-			expandPageImage.Source = new BitmapImage( new Uri( show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative ) );
+			expandPageImage.Source = new BitmapImage( new Uri( show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative ) );
 			pageImageScroll.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			imageZoomTextBlock.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			imageZoomComboBox.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
@@ -152,7 +152,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		private void showHideTaskInfo( bool show )
 		{
 			App.CurrentSettings.ShowTaskInformationPane = show;
-			expandTaskInfoImage.Source = new BitmapImage( new Uri( show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative ) );
+			expandTaskInfoImage.Source = new BitmapImage( new Uri( show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative ) );
 			taskInfoGrid.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 		}
 

@@ -60,7 +60,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			// moment it appears.
 			_currentState.CurrentFieldIndexChanged += new EventHandler( currentFieldIndexChanged );
 			App.CurrentTask.TaskStatistics.StatisticsChanged += new EventHandler( taskStatisticsChanged );
-			_enterTimer.Interval = TimeSpan.FromMilliseconds( 500 );
+			_enterTimer.Interval = TimeSpan.FromMilliseconds( Constants.EnterTimerIntervalInMilliSeconds );
 			_enterTimer.Tick += new EventHandler( enterTimerFired );
 		}
 
@@ -77,12 +77,12 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		private void pageLoaded( object sender, RoutedEventArgs e )
 		{
 			helpLink.NavigateUri = new Uri( App.GetServerUrl() + StringRes.ContextHelpUrl );
-			expandPageImage.Source = new BitmapImage( new Uri( "Images/Expand.png", UriKind.Relative ) );
+			expandPageImage.Source = new BitmapImage( new Uri( Constants.ExpandImagePath, UriKind.Relative ) );
 			pageImageScroll.Visibility = System.Windows.Visibility.Collapsed;
 			imageZoomTextBlock.Visibility = Visibility.Collapsed;
 			imageZoomComboBox.Visibility = Visibility.Collapsed;
 			showHideAnalogFields( false );
-			expandTaskInfoImage.Source = new BitmapImage( new Uri( "Images/Expand.png", UriKind.Relative ) );
+			expandTaskInfoImage.Source = new BitmapImage( new Uri( Constants.ExpandImagePath, UriKind.Relative ) );
 			taskInfoGrid.Visibility = Visibility.Collapsed;
 			changeTaskCommentPaneVisibility( App.CurrentSettings.ShowTaskCommentPane );
 			prevFieldButton.IsEnabled = false;
@@ -144,7 +144,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		private void showHidePageImagePanel( bool show )
 		{
 			App.CurrentSettings.ShowPageImagePane = show;
-			expandPageImage.Source = new BitmapImage( new Uri( show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative ) );
+			expandPageImage.Source = new BitmapImage( new Uri( show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative ) );
 			pageImageScroll.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			imageZoomTextBlock.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			imageZoomComboBox.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
@@ -165,7 +165,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private void showHideAnalogFields( bool show )
 		{
-			expandAnalogFieldImage.Source = new BitmapImage( new Uri( show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative ) );
+			expandAnalogFieldImage.Source = new BitmapImage( new Uri( show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative ) );
 			analogFieldPanelBorder.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			if( show ) {
 				showAnalogFieldsForCurrentSet();
@@ -185,7 +185,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		private void showHideTaskInfo( bool show )
 		{
 			App.CurrentSettings.ShowTaskInformationPane = show;
-			expandTaskInfoImage.Source = new BitmapImage( new Uri( show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative ) );
+			expandTaskInfoImage.Source = new BitmapImage( new Uri( show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative ) );
 			taskInfoGrid.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 		}
 

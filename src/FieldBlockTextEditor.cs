@@ -69,7 +69,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			int startIndex = 0;
 			for (int i = 0; i <= blockText.Length; i++)
 			{
-				if (i == blockText.Length || blockText[i] == '\u2028')
+				if (i == blockText.Length || blockText[i] == FieldBlockPanel.NewLineCharacter)
 				{
 					createBlockParagraph(blockText.Substring(startIndex, i - startIndex), blockFlags.GetRange(startIndex, i - startIndex));
 					startIndex = i + 1;
@@ -121,7 +121,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			{
 				if (i > 0)
 				{
-					fieldText += '\u2028';
+					fieldText += FieldBlockPanel.NewLineCharacter;
 					fieldFlags.Add(SymbolProperties.None);
 				}
 				Paragraph paragraph = (Paragraph)Blocks[i];

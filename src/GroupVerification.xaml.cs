@@ -77,7 +77,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			// been shown.
 			delayedEnterTimer.Stop();
 			delayedEnterTimer.Tick += delayedEnterTimer_Tick;
-			delayedEnterTimer.Interval = TimeSpan.FromMilliseconds(500);
+			delayedEnterTimer.Interval = TimeSpan.FromMilliseconds(Constants.EnterTimerIntervalInMilliSeconds);
 		}
 
 		void addEventHandlers()
@@ -117,7 +117,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		void initUpdateTimer()
 		{
-			updateTimer.Interval = TimeSpan.FromMilliseconds(800);
+			updateTimer.Interval = TimeSpan.FromMilliseconds(Constants.UpdateTimerInterval);
 			updateTimer.Tick += updateTimer_Tick;
 			updateTimer.Start();
 		}
@@ -176,7 +176,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		void showHidePageImagePanel(bool show)
 		{
 			App.CurrentSettings.ShowPageImagePane = show;
-			expandPageImage.Source = new BitmapImage(new Uri(show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative));
+			expandPageImage.Source = new BitmapImage(new Uri(show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative));
 			pageImageScroll.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			imageZoomTextBlock.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 			imageZoomComboBox.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
@@ -197,7 +197,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		void showHideTaskInfo(bool show)
 		{
 			App.CurrentSettings.ShowTaskInformationPane = show;
-			expandTaskInfoImage.Source = new BitmapImage(new Uri(show ? "Images/Collapse.png" : "Images/Expand.png", UriKind.Relative));
+			expandTaskInfoImage.Source = new BitmapImage(new Uri(show ? Constants.CollapseImagePath : Constants.ExpandImagePath, UriKind.Relative));
 			taskInfoGrid.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
 		}
 
@@ -505,11 +505,11 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 			// Checkmark sets carry "true" or "false" as their symbol value. These are shown as a
 			// checkbox image instead of as text.
-			if (currentSet.OriginalSymbolValue == "true" || currentSet.OriginalSymbolValue == "false")
+			if (currentSet.OriginalSymbolValue == Constants.CheckedSymbol || currentSet.OriginalSymbolValue == Constants.UncheckedSymbol)
 			{
 				bigSymbolTextBlock.Text = "";
 				bigSymbolTextBlock.Visibility = Visibility.Collapsed;
-				string uriString = currentSet.OriginalSymbolValue == "true" ? "Images/BigCheckedCheckmark.png" : "Images/BigUncheckedCheckmark.png";
+				string uriString = currentSet.OriginalSymbolValue == Constants.CheckedSymbol ? "Images/BigCheckedCheckmark.png" : "Images/BigUncheckedCheckmark.png";
 				bigSymbolImage.Source = new BitmapImage(new Uri(uriString, UriKind.Relative));
 				bigSymbolImage.Visibility = Visibility.Visible;
 			}

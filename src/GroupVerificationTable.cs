@@ -175,11 +175,11 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 case VerificationObjectState.Confirmed:
                     switch (cell.InitialSymbolValue)
                     {
-                        case "true":
-                            cell.ChangeSymbolState(VerificationObjectState.Corrected, "false");
+                        case Constants.CheckedSymbol:
+                            cell.ChangeSymbolState(VerificationObjectState.Corrected, Constants.UncheckedSymbol);
                             break;
-                        case "false":
-                            cell.ChangeSymbolState(VerificationObjectState.Corrected, "true");
+                        case Constants.UncheckedSymbol:
+                            cell.ChangeSymbolState(VerificationObjectState.Corrected, Constants.CheckedSymbol);
                             break;
                         default:
                             cell.ChangeSymbolState(VerificationObjectState.Postponed, string.Empty);
@@ -224,7 +224,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         {
             GroupVerificationCell cell = null;
             if (_symbolCellByIndex.TryGetValue(_activeSymbolIndex, out cell))
-                if (cell.InitialSymbolValue != "true" && cell.InitialSymbolValue != "false")
+                if (cell.InitialSymbolValue != Constants.CheckedSymbol && cell.InitialSymbolValue != Constants.UncheckedSymbol)
                     cell.ChangeSymbolState(VerificationObjectState.Corrected, newValue);
             testScreenCompleteness();
         }
@@ -232,7 +232,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         public bool CanDeleteActiveSymbol()
         {
             var group = App.CurrentTask.GroupSets[_currentSetIndex];
-            return group.OriginalSymbolValue != "true" && group.OriginalSymbolValue != "false";
+            return group.OriginalSymbolValue != Constants.CheckedSymbol && group.OriginalSymbolValue != Constants.UncheckedSymbol;
         }
 
         public void DeleteActiveSymbol()

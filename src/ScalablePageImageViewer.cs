@@ -204,12 +204,12 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
       {
         // Leaves a margin of 50 to the left and 20 above the highlight, since 2*30/3 is integer
         // 20; negative offsets are passed as they stand.
-        _parentScroll.ScrollToHorizontalOffset(_contextRect.Left - 50);
+        _parentScroll.ScrollToHorizontalOffset(_contextRect.Left - Constants.HorizontalFieldOnPageOffset);
         _parentScroll.ScrollToVerticalOffset(_contextRect.Top - 2*ScrollPadding/3);
       }
       else
       {
-        _parentScroll.ScrollToHorizontalOffset(_objectRect.Left - 50);
+        _parentScroll.ScrollToHorizontalOffset(_objectRect.Left - Constants.HorizontalFieldOnPageOffset);
         _parentScroll.ScrollToVerticalOffset(_objectRect.Top - 2*ScrollPadding/3);
       }
     }

@@ -135,7 +135,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             {
                 // Only sets whose original symbol is "true" or "false" stand for checkmarks, so
                 // only their results flip or confirm checkmarks.
-                if (groupSet.OriginalSymbolValue == "true" || groupSet.OriginalSymbolValue == "false")
+                if (groupSet.OriginalSymbolValue == Constants.CheckedSymbol || groupSet.OriginalSymbolValue == Constants.UncheckedSymbol)
                 {
                     foreach (GroupVerificationObject groupObject in groupSet.Symbols)
                     {
@@ -325,7 +325,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         {
             // Fires every 10 minutes, first tick 10 minutes after load, to keep the server session
             // alive while the operator works.
-            _updateTicketTimer = new Timer(updateTicketTimerFired,null,TimeSpan.FromMinutes(10),TimeSpan.FromMinutes(10));
+            _updateTicketTimer = new Timer(updateTicketTimerFired,null,TimeSpan.FromMinutes(Constants.UpdateTicketIntervalInMinutes),TimeSpan.FromMinutes(Constants.UpdateTicketIntervalInMinutes));
         }
 
         private void updateTicketTimerFired(object state)
@@ -530,13 +530,13 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             }
             else
             {
-                HtmlPage.Window.Navigate(new Uri(App.GetPageUrl("GetTask.aspx")));
+                HtmlPage.Window.Navigate(new Uri(App.GetPageUrl(NonLocalizedStrings.GetTaskPage)));
             }
         }
 
         private void client_NothingToVerifyCompleted(object sender, MyWebClientCompletedEventArgs e)
         {
-            HtmlPage.Window.Navigate(new Uri(App.GetPageUrl("GetTask.aspx")));
+            HtmlPage.Window.Navigate(new Uri(App.GetPageUrl(NonLocalizedStrings.GetTaskPage)));
         }
 
         private void request_XmlSaved(object sender, EventArgs e)
