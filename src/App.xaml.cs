@@ -245,8 +245,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 
 		// Registers page activity and loads user settings from IsoStore
 		private void applicationStarted(Object sender, StartupEventArgs e) {
-			HtmlDocument doc = HtmlPage.Document;
-			HtmlElement body = doc.Body;
 			String attrLanguage = (String) HtmlPage.Window.Invoke("gsGetAttribute", new Object[] {Constants.LanguageAttribute});
 
 			// The page must supply a valid culture name; an invalid or missing one throws here,
@@ -275,8 +273,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 			// Without a token there is no session, so the user is sent to log in and no UI is
 			// built.
 			if( String.IsNullOrEmpty(_userToken) ) {
-				String pageUrl = GetServerUrl() + "Login.aspx";
-				HtmlPage.Window.Navigate(new Uri(pageUrl));
+				HtmlPage.Window.Navigate(new Uri(GetServerUrl() + "Login.aspx"));
 				return;
 			}
 
@@ -386,8 +383,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
 						return;
                     }
 					_hasPageImageLoadingError = true;
-                    string errorMessage = StringRes.PageImageLoadingError;
-                    InvokeMessageBox(errorMessage);
+                    InvokeMessageBox(StringRes.PageImageLoadingError);
                 }
                 else if (e.ExceptionObject is LayoutCycleException ||
                         (!String.IsNullOrEmpty(e.ExceptionObject.Message) && e.ExceptionObject.Message.StartsWith(StringRes.LayoutCycleExceptionMessagePrefix)))

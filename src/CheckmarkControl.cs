@@ -35,8 +35,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             Assertions.ArgumentNotNull( parentPanel != null );
             _parentPanel = parentPanel;
 
-            _checkmarkPanel.Style = (Style)App.GetXamlStyle( "CheckmarkStackPanelStyle" );
-            _checkmarkImage.Style = (Style)App.GetXamlStyle( "CheckmarkImageStyle" );
+            _checkmarkPanel.Style = App.GetXamlStyle( "CheckmarkStackPanelStyle" );
+            _checkmarkImage.Style = App.GetXamlStyle( "CheckmarkImageStyle" );
             _checkmarkImage.MouseLeftButtonDown += checkmarkAreaClicked;
 
             initCheckmarkButton();
@@ -140,7 +140,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             _toolTipImage.Width = groupRect.Coordinates.Width / 2;
             _toolTipImage.Height = groupRect.Coordinates.Height / 2;
             _toolTip = new ToolTip();
-            _toolTip.Style = (Style)App.GetXamlStyle( "CheckmarkToolTipStyle" );
+            _toolTip.Style = App.GetXamlStyle( "CheckmarkToolTipStyle" );
             _toolTip.PlacementTarget = _checkmarkName;
             _toolTip.Content = _toolTipImage;
             _toolTip.IsOpen = true;
@@ -159,7 +159,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         private void initCheckmarkButton()
         {
             _checkmarkButton = new CheckmarkRadioButton();
-            _checkmarkButton.Style = (Style)App.GetXamlStyle( "CheckmarkRadioStyle" );
+            _checkmarkButton.Style = App.GetXamlStyle( "CheckmarkRadioStyle" );
             _checkmarkButton.IsChecked = _checkmark.IsChecked;
             // Registered with handledEventsToo so the handler still runs after the button has
             // handled the key or click itself.
@@ -169,7 +169,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
         private void initCheckmarkName()
         {
-            _checkmarkName.Style = (Style)App.GetXamlStyle( "CheckmarkNameStyle" );
+            _checkmarkName.Style = App.GetXamlStyle( "CheckmarkNameStyle" );
             _checkmarkName.Text = _checkmark.Name;
             _checkmarkName.FontWeight = _checkmark.IsChecked ? FontWeights.Bold : FontWeights.Normal;
             // The name uses the certain brush when the checkmark is verified or the whole group is

@@ -42,7 +42,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			foreach( CheckmarkObject checkmark in _currentState.CurrentField.Checkmarks )
 				checkmark.Undo();
 			redraw();
-			return;
 		}
 
 		public bool CheckErrors()
@@ -124,7 +123,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			}
 			else if( haveDoubleVerificationErrors )
 				_errorTextBlock.Text = _currentState.CurrentField.DoubleVerificationError;
-			return;
 		}
 
 		/// <summary>
@@ -138,7 +136,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			foreach( CheckmarkControl checkmark in _checkmarks ) {
 				if( checkmark.IsChecked )
 					checkmarksCount++;
-				continue;
 			}
 
 			if( checkmarksCount >= _currentState.CurrentField.MinSelectedCount &&
@@ -174,7 +171,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					checkmark.CreateImageFromGroupImage( pageBitmap );
 				else
 					checkmark.CreateImage();
-				continue;
 			}
 			pageBitmap.Clear();
 		}
@@ -193,7 +189,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			else {
 				foreach( CheckmarkControl checkmark in _checkmarks ) {
 					checkmark.IsChecked = checkmark == trigger;
-					continue;
 				}
 			}
 
@@ -260,7 +255,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			int newFocusPosition = shouldMoveUp ? focusPosition - 1 : focusPosition + 1;
 			if( newFocusPosition >= 0 && newFocusPosition < _checkmarks.Count )
 				_checkmarks[ newFocusPosition ].SetFocus();
-			return;
 		}
 
 		private int findFocusPosition()
@@ -268,7 +262,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			for( int i = 0; i < _checkmarks.Count; i++ ) {
 				if( _checkmarks[ i ].HasFocus() )
 					return i;
-				continue;
 			}
 			return -1;
 		}
@@ -300,7 +293,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					allSelected = true;
 					break;
 				}
-				continue;
 			}
 
 			foreach( CheckmarkControl checkmark in _checkmarks )

@@ -43,7 +43,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             Assertions.ArgumentNotNull(sections != null);
             // Copies the sections into an array, so later changes to the caller's sequence do not
             // affect the template.
-            _sections = Enumerable.ToArray(sections);
+            _sections = sections.ToArray();
         }
 
         /// <summary>
@@ -64,8 +64,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 DocumentTemplate docTemplate = App.CurrentTask.Templates[pageInformation.TemplateId + "_" +
                     pageInformation.TemplateVersion];
                 
-                IEnumerable<TemplateFieldBase> sections =
-                    (IEnumerable<TemplateFieldBase>)docTemplate._sections;
+                IEnumerable<TemplateFieldBase> sections = docTemplate._sections;
                 TemplateFieldBase templateField = null;
                 for (int i = 2; i < refStringParts.Length; i++)
                 {

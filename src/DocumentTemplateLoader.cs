@@ -165,11 +165,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					foreach( string templateFile in templateFiles ) {
 						string templateFilePath = combinePath( databaseDirectoryPath, templateFile );
 						isolatedStorage.DeleteFile( templateFilePath );
-						continue;
 					}
 
 					isolatedStorage.DeleteDirectory( databaseDirectoryPath );
-					continue;
 				}
 
 				isolatedStorage.CreateDirectory( currentDatabaseDirectory );

@@ -69,7 +69,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 				}
 
 				blockEditor.AddBlockTextToString( ref text, symbolFlags, false );
-				continue;
 			}
 			return text != _currentState.CurrentField.Text;
 		}
@@ -78,7 +77,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		{
 			foreach( FieldBlockTextEditor blockEditor in _editors ) {
 				blockEditor.MaxHeight = Math.Max( MinEditorHeight, newHeight - ScrollPadding );
-				continue;
 			}
 		}
 
@@ -107,17 +105,14 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 				blockEditor.AddBlockTextToString( ref text, symbolFlags,
 					_currentState.CurrentField.State == VerificationObjectState.Confirmed );
-				continue;
 			}
 			_currentState.ChangeCurrentFieldText( text, symbolFlags );
-			return;
 		}
 
 		private void currentFieldChanged( object sender, EventArgs e )
 		{
 			foreach( FieldBlockTextEditor blockEditor in _editors ) {
 				blockEditor.Clear();
-				continue;
 			}
 
 			_editors.Clear();
@@ -131,7 +126,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					startPosition = i + 1;
 					_editors.Add( blockEditor );
 				}
-				continue;
 			}
 
 			string formatErrorMessage = string.Empty;

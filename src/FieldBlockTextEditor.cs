@@ -488,8 +488,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private TextPointer getTextEnd()
 		{
-			TextPointer ePosition = ((Paragraph)Blocks[Blocks.Count - 1]).ElementStart;
-			return ePosition.GetNextInsertionPosition(LogicalDirection.Backward);
+			return Blocks[Blocks.Count - 1].ElementStart.GetNextInsertionPosition(LogicalDirection.Backward);
 		}
 
 		private void setCaretColor()
@@ -512,7 +511,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		{
 			// With Shift held or a selection present, the user is selecting and the overwrite
 			// cursor is left alone.
-			if (((int)Keyboard.Modifiers & (int)ModifierKeys.Shift) != (int)ModifierKeys.Shift
+			if ((Keyboard.Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift
 				&& string.IsNullOrEmpty(Selection.Text))
 			{
 				TextPointer backwardPointer = Selection.Start.GetNextInsertionPosition(LogicalDirection.Backward);

@@ -76,8 +76,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
                 // "Basic YTpi". They are sent only when the password is non-empty.
                 byte[] credentialBytes = System.Text.Encoding.UTF8.GetBytes(App.CurrentTask.TaskInformation.UserLogin + ":"
                     + App.CurrentTask.TaskInformation.UserPassword);
-                string credentialBytesEncoded = System.Convert.ToBase64String(credentialBytes);
-                webRequest.Headers[HttpRequestHeader.Authorization] = "Basic " + credentialBytesEncoded;
+                webRequest.Headers[HttpRequestHeader.Authorization] = "Basic " + System.Convert.ToBase64String(credentialBytes);
             }
             // The content type comes from the arguments and must match the body built later, for
             // example multipart for save requests.

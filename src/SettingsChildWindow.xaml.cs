@@ -28,13 +28,12 @@ namespace Torlatix.WelleLia.WebStations.DataVerification {
         public bool ShouldSaveSelectionModeForCheckmarks { get { return false; } }
 
         public bool SelectFirstUncertainCharacter {
-            // An unset (null) radio button counts as false; the HasValue check adds nothing beyond
-            // GetValueOrDefault.
-            get { return SelectFirstUncertain.IsChecked.GetValueOrDefault() && SelectFirstUncertain.IsChecked.HasValue; }
+            // An unset (null) radio button counts as false.
+            get { return SelectFirstUncertain.IsChecked == true; }
         }
 
         public bool SelectWholeFieldText {
-            get { return SelectWholeText.IsChecked.GetValueOrDefault() && SelectWholeText.IsChecked.HasValue; }
+            get { return SelectWholeText.IsChecked == true; }
         }
 
         private void okButtonClicked(object sender, RoutedEventArgs e) {

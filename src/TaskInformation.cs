@@ -43,7 +43,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         public TaskInformation()
         {
             ScriptObject window = System.Windows.Browser.HtmlPage.Window;
-            ScriptObject document = System.Windows.Browser.HtmlPage.Document.Body;
             _applicationServerUrl = System.Windows.Browser.HttpUtility.HtmlDecode((string)(window.Invoke("gsGetAttribute", Constants.ApplicationServerUrlAttribute)));
 
             bool isServerCrossDomain = new Uri(_applicationServerUrl).Host != Application.Current.Host.Source.Host;

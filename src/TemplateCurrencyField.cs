@@ -25,8 +25,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		{
 			// A missing bound becomes the widest double limit; the assertion rejects min greater
 			// than max.
-			_minValue = minValue.HasValue ? minValue.GetValueOrDefault() : double.MinValue;
-			_maxValue = maxValue.HasValue ? maxValue.GetValueOrDefault() : double.MaxValue;
+			_minValue = minValue ?? double.MinValue;
+			_maxValue = maxValue ?? double.MaxValue;
 			Assertions.ArgumentValid(_minValue <= _maxValue);
 		}
 	}

@@ -34,8 +34,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			_dateTimeFormats = dateTimeFormats.ToArray();
 			// A missing bound becomes the widest DateTime limit, so the range check below always
 			// holds for one-sided ranges.
-			_minValue = minValue.HasValue ? minValue.GetValueOrDefault() : DateTime.MinValue;
-			_maxValue = maxValue.HasValue ? maxValue.GetValueOrDefault() : DateTime.MaxValue;
+			_minValue = minValue ?? DateTime.MinValue;
+			_maxValue = maxValue ?? DateTime.MaxValue;
 			Assertions.ArgumentValid(_minValue <= _maxValue);
 		}
 	}

@@ -619,8 +619,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                     contextObject.SymbolFlags[symbolIndex] = SymbolProperties.None;
                     // Replaces one character with the corrected value, e.g. "A1C" at index 1 with
                     // "B" gives "ABC"; a multi-character value lengthens the text.
-                    string newText = contextObject.Text.Remove(symbolIndex, 1);
-                    contextObject.Text = newText.Insert(symbolIndex, groupObject.CorrectedSymbolValue);
+                    contextObject.Text = contextObject.Text.Remove(symbolIndex, 1).Insert(symbolIndex, groupObject.CorrectedSymbolValue);
                     break;
 
                 // Deleting removes the flag and the character together so SymbolFlags stays

@@ -268,7 +268,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 return null;
             }
 
-            var newObject = new GroupVerificationObject(
+            return new GroupVerificationObject(
                 objectElement.SafeKeyValue(TaskXmlSchema.FieldNameKey),
                 objectElement.KeyValue(TaskXmlSchema.ReferenceStringKey),
                 Tools.ConvertStringToState(objectElement.KeyValue(TaskXmlSchema.StateKey)),
@@ -277,7 +277,6 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 pageId,
                 objectElement.SafeKeyValue(TaskXmlSchema.CharacterRectangleKey),
                 rectElement.Value);
-            return newObject;
         }
 
         /// <summary>
@@ -617,11 +616,10 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                             // The checkmark id joins the group reference string, the separator and
                             // the child id, so ids stay distinct across groups that reuse the same
                             // child ids.
-                            var newCheckmark = new CheckmarkObject(name, isChecked, pageId,
+                            checkmarks.Add(new CheckmarkObject(name, isChecked, pageId,
                                 Tools.ParseRectangle(rectangleElement.Value),
                                 string.Concat(groupReferenceString, TaskXmlSchema.IdPartsSeparator, id),
-                                isVerified);
-                            checkmarks.Add(newCheckmark);
+                                isVerified));
                         }
                     }
                 }
