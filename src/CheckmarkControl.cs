@@ -131,11 +131,11 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 return;
             }
             var bitmap = new PageBitmap( pageImage );
-            var checkmarkBitmap = bitmap.CreateCroppedBitmap( groupRect.Coordinates );
+            var groupBitmap = bitmap.CreateCroppedBitmap( groupRect.Coordinates );
             // The full page bitmap is cleared once the crop is made; only the small crop is kept.
             bitmap.Clear();
             _toolTipImage = new Image();
-            checkmarkBitmap.SetAsSourceForImage( _toolTipImage );
+            groupBitmap.SetAsSourceForImage( _toolTipImage );
             // Half of the group size, e.g. a 400 x 120 area gives a 200 x 60 preview.
             _toolTipImage.Width = groupRect.Coordinates.Width / 2;
             _toolTipImage.Height = groupRect.Coordinates.Height / 2;

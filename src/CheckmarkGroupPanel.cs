@@ -287,16 +287,16 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		/// </summary>
 		private void selectAll()
 		{
-			bool allSelected = false;
+			bool shouldCheckAll = false;
 			foreach( CheckmarkControl checkmark in _checkmarks ) {
 				if( !checkmark.IsChecked ) {
-					allSelected = true;
+					shouldCheckAll = true;
 					break;
 				}
 			}
 
 			foreach( CheckmarkControl checkmark in _checkmarks )
-				checkmark.IsChecked = allSelected;
+				checkmark.IsChecked = shouldCheckAll;
 
 			checkFormatErrors();
 		}

@@ -7,18 +7,18 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
     /// </summary>
     public class ContextVerificationSet
     {
-        public ContextVerificationSet(string _description,
+        public ContextVerificationSet(string description,
             FieldVerificationMode mode)
         {
-            description = _description;
-            verificationMode = mode;
+            _description = description;
+            _verificationMode = mode;
         }
 
         public string Description
         {
             get
             {
-                return description;
+                return _description;
             }
         }
 
@@ -26,24 +26,24 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         {
             get
             {
-                return fields;
+                return _fields;
             }
         }
         public FieldVerificationMode VerificationMode
         {
             get
             {
-                return verificationMode;
+                return _verificationMode;
             }
         }
 
-        private string description;
-        private FieldVerificationMode verificationMode;
+        private string _description;
+        private FieldVerificationMode _verificationMode;
 
         /// <summary>
         /// Never null; callers add fields through the returned list.
         /// </summary>
-        private List<ContextVerificationObject> fields =
+        private List<ContextVerificationObject> _fields =
             new List<ContextVerificationObject>();
     }
 }

@@ -56,7 +56,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         {
             try
             {
-                // get tempalte and field
+                // get template and field
                 string[] refStringParts = referenceString.Split("\\".ToCharArray());
                 PageInformation pageInformation = findFirstPageOfDocument(refStringParts[1]);
                 // Templates are keyed as id_version. For example, template 5 at version 2 is
@@ -64,13 +64,13 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 DocumentTemplate docTemplate = App.CurrentTask.Templates[pageInformation.TemplateId + "_" +
                     pageInformation.TemplateVersion];
                 
-                IEnumerable<TemplateFieldBase> sections = docTemplate._sections;
+                IEnumerable<TemplateFieldBase> fields = docTemplate._sections;
                 TemplateFieldBase templateField = null;
                 for (int i = 2; i < refStringParts.Length; i++)
                 {
                     int fieldId = System.Int32.Parse(refStringParts[i]);
                     templateField = null;
-                    foreach (TemplateFieldBase childField in sections)
+                    foreach (TemplateFieldBase childField in fields)
                     {
                         if (childField.Id == fieldId)
                         {
@@ -81,7 +81,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                     if (templateField == null)
                         return null;
                     else
-                        sections = templateField.Children;
+                        fields = templateField.Children;
                 }
 
                 return templateField;

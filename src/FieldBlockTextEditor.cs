@@ -94,12 +94,12 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             // The text is read only to detect direction, so confirmation is irrelevant and false
             // is passed.
             AddBlockTextToString(ref text, flags, false);
-            bool hasDirection = false;
+            bool isRightToLeft = false;
             for (int x = 0; x < text.Length; x++)
             {
                 if (rtlRegex.IsMatch(text[x].ToString()))
                 {
-                    hasDirection = true;
+                    isRightToLeft = true;
                     break;
                 }
             }
@@ -110,7 +110,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 for (int i = 0; i < paragraph.Inlines.Count; i++)
                 {
                     Run inner = (Run)paragraph.Inlines[i];
-                    inner.FlowDirection = hasDirection ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+                    inner.FlowDirection = isRightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
                 }
             }
 
@@ -475,14 +475,14 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
 		private void deselectBlockImage()
 		{
-			TextPointer ePosition = getTextEnd();
+			TextPointer textEnd = getTextEnd();
 			// Keeps the selection from reaching into the image paragraph by clamping both ends to
 			// the text end.
-			bool isStartInBlockImage = ePosition.CompareTo(Selection.Start) < 0;
-			bool isEndInBlockImage = ePosition.CompareTo(Selection.End) < 0;
+			bool isStartInBlockImage = textEnd.CompareTo(Selection.Start) < 0;
+			bool isEndInBlockImage = textEnd.CompareTo(Selection.End) < 0;
 			if (isStartInBlockImage || isEndInBlockImage)
 			{
-				Selection.Select(isStartInBlockImage ? ePosition : Selection.Start, isEndInBlockImage ? ePosition : Selection.End);
+				Selection.Select(isStartInBlockImage ? textEnd : Selection.Start, isEndInBlockImage ? textEnd : Selection.End);
 			}
 		}
 
@@ -531,12 +531,11 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 		private void selectAdjacentUncertainCharacter(bool searchForward)
 		{
 			TextPointer oldStart = Selection.Start;
-			TextPointer eBound = getTextEnd();
-			TextPointer position = oldStart;
-			position = position.GetNextInsertionPosition(searchForward ? LogicalDirection.Forward : LogicalDirection.Backward);
+			TextPointer textEnd = getTextEnd();
+			TextPointer position = oldStart.GetNextInsertionPosition(searchForward ? LogicalDirection.Forward : LogicalDirection.Backward);
 			// The forward search stops at the text end so that it never probes the image
 			// paragraph; the backward search stops when no earlier position is left.
-			while (position != null && (position.CompareTo(eBound) < 0 || !searchForward))
+			while (position != null && (position.CompareTo(textEnd) < 0 || !searchForward))
 			{
 				Selection.Select(position, position.GetNextInsertionPosition(LogicalDirection.Forward));
 				SolidColorBrush brush = (SolidColorBrush)Selection.GetPropertyValue(TextElement.ForegroundProperty);

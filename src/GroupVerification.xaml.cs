@@ -141,10 +141,10 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 					// The cell count comes from the border size minus 20 px, with a 70 px step per
 					// cell. For example, a 500 x 800 panel gives 480 / 70 = 6 rows and (780 - 20)
 					// / 70 = 10 columns. Integer division drops any partial cell.
-					int availableCellsForHeight = (int)(availableSymbolPanelHeight - 20 + 20);
-					int availableCellsForWidth = (int)(availableSymbolPanelWidth - 20 + 20 - 8 - 12);
+					int availableHeight = (int)(availableSymbolPanelHeight - 20 + 20);
+					int availableWidth = (int)(availableSymbolPanelWidth - 20 + 20 - 8 - 12);
 
-					symbolTable.SetTableSize(availableCellsForHeight / 70, availableCellsForWidth / 70);
+					symbolTable.SetTableSize(availableHeight / 70, availableWidth / 70);
 				}
 			}
 
@@ -640,19 +640,19 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 			{
 				// Any storage failure is reported with the message, type and stack trace, plus the
 				// same for one level of inner exception.
-				string str = StringRes.LocalStorageError + Environment.NewLine +
+				string saveError = StringRes.LocalStorageError + Environment.NewLine +
 					StringRes.Exception + Environment.NewLine +
 					StringRes.ExceptionMessage + ex.Message + Environment.NewLine +
 					StringRes.ExceptionType + ex.GetType().Name + Environment.NewLine +
 					StringRes.ExceptionStackTrace + Environment.NewLine + ex.StackTrace;
 				if (ex.InnerException != null)
-					str += Environment.NewLine +
+					saveError += Environment.NewLine +
 						StringRes.InnerException + Environment.NewLine +
 						StringRes.ExceptionMessage + ex.InnerException.Message + Environment.NewLine +
 						StringRes.ExceptionType + ex.InnerException.GetType().Name + Environment.NewLine +
 						StringRes.ExceptionStackTrace + Environment.NewLine + ex.InnerException.StackTrace;
 
-				MessageBox.Show(str, StringRes.MessageBoxCaption, MessageBoxButton.OK);
+				MessageBox.Show(saveError, StringRes.MessageBoxCaption, MessageBoxButton.OK);
 			}
 		}
 

@@ -8,36 +8,36 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
     /// </summary>
     public class GroupVerificationSet
     {
-        public GroupVerificationSet(string _originalSymbolValue,
-            string _description)
+        public GroupVerificationSet(string originalSymbolValue,
+            string description)
         {
-            originalSymbolValue = _originalSymbolValue;
-            description = _description;
+            _originalSymbolValue = originalSymbolValue;
+            _description = description;
         }
 
         public string OriginalSymbolValue
         {
-            get { return originalSymbolValue; }
+            get { return _originalSymbolValue; }
         }
 
         public string Description
         {
-            get { return description; }
+            get { return _description; }
         }
 
         public List<GroupVerificationObject> Symbols
         {
-            get { return symbols; }
+            get { return _symbols; }
         }
 
-        private string originalSymbolValue;
-        private string description;
+        private string _originalSymbolValue;
+        private string _description;
 
         /// <summary>
         /// Created empty with the set, so Symbols is never null; callers fill it through the
         /// returned list.
         /// </summary>
-        private List<GroupVerificationObject> symbols =
+        private List<GroupVerificationObject> _symbols =
             new List<GroupVerificationObject>();
     }
 }

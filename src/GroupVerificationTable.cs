@@ -387,14 +387,14 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 int canvasX = 10 + columnNumber * 70 + 6;
                 int canvasY = 10 + rowNumber * 70 + 6;
 
-                Border image = new Border();
-                image.Style = App.GetXamlStyle("EmptyCellStyle");
-                image.Width = 58;
-                image.Height = image.Width;
-                image.SetValue(Canvas.LeftProperty, (Double)canvasX);
-                image.SetValue(Canvas.TopProperty, (Double)canvasY);
+                Border emptyCell = new Border();
+                emptyCell.Style = App.GetXamlStyle("EmptyCellStyle");
+                emptyCell.Width = 58;
+                emptyCell.Height = emptyCell.Width;
+                emptyCell.SetValue(Canvas.LeftProperty, (Double)canvasX);
+                emptyCell.SetValue(Canvas.TopProperty, (Double)canvasY);
 
-                _parentCanvas.Children.Add(image);
+                _parentCanvas.Children.Add(emptyCell);
             }
         }
 
@@ -438,9 +438,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                         }
                         else
                         {
-                            LoadPageImageRequest task = new LoadPageImageRequest(pageId);
-                            task.PageImageLoaded += pageImageLoaded;
-                            task.DoRequest();
+                            LoadPageImageRequest request = new LoadPageImageRequest(pageId);
+                            request.PageImageLoaded += pageImageLoaded;
+                            request.DoRequest();
                         }
                     }
                     else if (tag == pageId)

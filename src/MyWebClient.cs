@@ -48,9 +48,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             {
                 string[] cookies = HtmlPage.Document.Cookies.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 webRequest.CookieContainer = new CookieContainer();
-                Uri newUri = new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Host);
+                Uri cookieUri = new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Host);
                 foreach (string cookie in cookies)
-                    webRequest.CookieContainer.SetCookies(newUri, cookie);
+                    webRequest.CookieContainer.SetCookies(cookieUri, cookie);
             }
             return webRequest;
         }

@@ -76,15 +76,15 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
             if (string.IsNullOrEmpty(loginCookieValue) == false)
             {
-                _userLogin = convertCookie(loginCookieValue);
+                _userLogin = decryptCookie(loginCookieValue);
             }
 
             _userPassword = string.Empty;
-            string tokenCookieValue = App.GetCookieValue("WelleLiaTmpSts", "Val");
+            string passwordCookieValue = App.GetCookieValue("WelleLiaTmpSts", "Val");
 
-            if (string.IsNullOrEmpty(tokenCookieValue) == false)
+            if (string.IsNullOrEmpty(passwordCookieValue) == false)
             {
-                _userPassword = convertCookie(tokenCookieValue);
+                _userPassword = decryptCookie(passwordCookieValue);
             }
 
             _shouldUseCustomAuthentication = bool.Parse((string)(window.Invoke("gsGetAttribute", Constants.UseCustomAuthenticationAttribute)));
@@ -103,37 +103,37 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             _rejectButtonPrompt = System.Windows.Browser.HttpUtility.HtmlDecode((string)(window.Invoke("gsGetAttribute", Constants.RejectButtonPromptAttribute)));
         }
 
-        private string convertCookie(string cookie)
+        private string decryptCookie(string cookie)
         {
             byte[] cookieBytes = Convert.FromBase64String(cookie);
 
-            byte[] crypt = Convert.FromBase64String("<COOKIE_KEY_BASE64>");
+            byte[] key = Convert.FromBase64String("<COOKIE_KEY_BASE64>");
 
-            string converted = string.Empty;
+            string decrypted = string.Empty;
 
             using (System.Security.Cryptography.AesManaged aesManaged = new System.Security.Cryptography.AesManaged())
             {
                 aesManaged.BlockSize = 128;
                 aesManaged.KeySize = 128;
-                aesManaged.Key = crypt;
-                aesManaged.IV = crypt;
+                aesManaged.Key = key;
+                aesManaged.IV = key;
 
-                using (System.Security.Cryptography.ICryptoTransform encryptor = aesManaged.CreateDecryptor())
+                using (System.Security.Cryptography.ICryptoTransform decryptor = aesManaged.CreateDecryptor())
                 {
                     using (System.IO.MemoryStream msDecrypt = new System.IO.MemoryStream())
                     {
-                        System.Security.Cryptography.CryptoStream csDecrypt = new System.Security.Cryptography.CryptoStream(msDecrypt, encryptor, System.Security.Cryptography.CryptoStreamMode.Write);
+                        System.Security.Cryptography.CryptoStream csDecrypt = new System.Security.Cryptography.CryptoStream(msDecrypt, decryptor, System.Security.Cryptography.CryptoStreamMode.Write);
                         csDecrypt.Write(cookieBytes, 0, cookieBytes.Length);
                         csDecrypt.Flush();
                         csDecrypt.Close();
 
-                        byte[] cachedBytes = msDecrypt.ToArray();
-                        converted = System.Text.Encoding.UTF8.GetString(cachedBytes, 0, cachedBytes.Length);
+                        byte[] decryptedBytes = msDecrypt.ToArray();
+                        decrypted = System.Text.Encoding.UTF8.GetString(decryptedBytes, 0, decryptedBytes.Length);
                     }
                 }
             }
 
-            return converted;
+            return decrypted;
         }
 
         public string ApplicationServerUrl
@@ -218,14 +218,14 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         {
             get
             {
-                int usernameIndex = _userLogin.IndexOf('\\');
+                int domainSeparatorIndex = _userLogin.IndexOf('\\');
 
-                if (usernameIndex == -1)
+                if (domainSeparatorIndex == -1)
                 {
                     return _userLogin;
                 }
 
-                return _userLogin.Substring(usernameIndex + 1);
+                return _userLogin.Substring(domainSeparatorIndex + 1);
             }
         }
 

@@ -447,7 +447,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             // next load.
             clearIsolatedStorage();
             
-            MyWebClient.InvokeGetRequest(new Uri(App.GetServerUrl() + "CancelTask.aspx"), client_DownloadStringCompleted);
+            MyWebClient.InvokeGetRequest(new Uri(App.GetServerUrl() + "CancelTask.aspx"), cancelTaskCompleted);
         }
 
         public void NothingToVerify()
@@ -519,7 +519,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             request.DoRequest();
         }
 
-        private void client_DownloadStringCompleted(object sender, MyWebClientCompletedEventArgs e)
+        private void cancelTaskCompleted(object sender, MyWebClientCompletedEventArgs e)
         {
             if (e.Error != null)
             {
@@ -554,7 +554,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 delegate
                 {
                     clearIsolatedStorage();
-                    MyWebClient.InvokeGetRequest(new Uri(App.GetServerUrl() + "CancelTask.aspx"), client_DownloadStringCompleted);
+                    MyWebClient.InvokeGetRequest(new Uri(App.GetServerUrl() + "CancelTask.aspx"), cancelTaskCompleted);
                 });
         }
 
@@ -663,9 +663,9 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             {
                 return null;
             }
-            string checkmarkString = referenceString.Substring(0, pos);
+            string groupReferenceString = referenceString.Substring(0, pos);
             CheckmarkGroupObject checkmarkGroup;
-            if (_verificationXmlProcessor.CheckmarkGroupReferenceStrings.TryGetValue(checkmarkString, out checkmarkGroup))
+            if (_verificationXmlProcessor.CheckmarkGroupReferenceStrings.TryGetValue(groupReferenceString, out checkmarkGroup))
             {
                 foreach (CheckmarkObject checkmark in checkmarkGroup.Checkmarks)
                 {

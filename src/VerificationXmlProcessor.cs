@@ -355,7 +355,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             string initialText = valueElement.KeyValue(TaskXmlSchema.TextKey);
             bool hasErrors = objectElement.TaskChild(TaskXmlSchema.ErrorsNode) != null;
             FieldValueType valueType = getFieldType(valueElement);
-            string double_verification_error_message = getDoubleVerificationErrorMessage(objectElement);
+            string doubleVerificationErrorMessage = getDoubleVerificationErrorMessage(objectElement);
             var newField =
                 new ContextVerificationObject(
                     objectElement.SafeKeyValue(TaskXmlSchema.FieldNameKey),
@@ -364,7 +364,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                     initialText,
                     hasErrors,
                     valueType,
-                    double_verification_error_message);
+                    doubleVerificationErrorMessage);
 
             // Find the pages
             newField.ContextRects.AddRange(getContextRectangles(objectElement));
@@ -533,7 +533,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             string referenceString = objectElement.KeyValue(TaskXmlSchema.ReferenceStringKey);
             bool hasErrors = objectElement.TaskChild(TaskXmlSchema.ErrorsNode) != null;
 
-            string double_verification_error_message = getDoubleVerificationErrorMessage(objectElement);
+            string doubleVerificationErrorMessage = getDoubleVerificationErrorMessage(objectElement);
 
             string minSelectedCountString = valueElement.SafeKeyValue(TaskXmlSchema.MinSelectedCountKey);
             // A missing minimum or maximum selection count defaults to one, making the group
@@ -571,7 +571,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                 minSelectedCountString,
                 maxSelectedCountString,
                 hasErrors,
-                double_verification_error_message);
+                doubleVerificationErrorMessage);
             // Dictionary.Add throws on a duplicate reference string; the maps are never cleared,
             // so parsing twice into the same instance also throws.
             _checkmarkGroupReferenceStrings.Add(referenceString, newGroup);
@@ -678,8 +678,8 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         private void saveChangesToGroupVerificationSet(XElement groupSetElement)
         {
             // Get the original value as the set identifier to find the set
-            GroupVerificationSet newSet = findGroupSet(groupSetElement.KeyValue(TaskXmlSchema.ReferenceStringKey));
-            if (newSet == null)
+            GroupVerificationSet groupSet = findGroupSet(groupSetElement.KeyValue(TaskXmlSchema.ReferenceStringKey));
+            if (groupSet == null)
             {
                 // A set dropped while parsing because it had nothing pending has no in-memory
                 // counterpart, so its XML keeps its original values.
@@ -689,7 +689,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             GroupVerificationObject setObject;
             foreach (var objectElement in groupSetElement.TaskChildren(TaskXmlSchema.VerificationObjectNode))
             {
-                setObject = findGroupObject(objectElement.KeyValue(TaskXmlSchema.ReferenceStringKey), newSet);
+                setObject = findGroupObject(objectElement.KeyValue(TaskXmlSchema.ReferenceStringKey), groupSet);
                 if (setObject != null)
                 {
                     objectElement.SetAttributeValue(TaskXmlSchema.StateKey,
@@ -772,7 +772,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
             setVerificationFlagsForValue(valueElement, checkmarkGroup.State);
 
             XElement childrenElement = fieldElement.DocumentChild(TaskXmlSchema.ChildrenNode);
-            int typedCheckmarkIndex = 0;
+            int checkmarkIndex = 0;
             foreach (var checkmarkElement in childrenElement.SafeDocumentChildren(TaskXmlSchema.FieldNode))
             {
                 var regionsElement = checkmarkElement.DocumentChild(TaskXmlSchema.RegionsNode);
@@ -788,12 +788,12 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
                             // mirroring the filter in createCheckmarks, so Checkmarks[i] lines up
                             // with the i-th such child; changing either filter alone shifts every
                             // later checkmark onto the wrong element.
-                            var checkmark = checkmarkGroup.Checkmarks[typedCheckmarkIndex];
+                            var checkmark = checkmarkGroup.Checkmarks[checkmarkIndex];
                             var childValueElement = checkmarkElement.DocumentChild(TaskXmlSchema.BooleanValueNode);
                             childValueElement.SetAttributeValue(TaskXmlSchema.ValueKey,
                                 checkmark.IsChecked.ToString().ToLower());
                             setVerificationFlagsForValue(childValueElement, checkmarkGroup.State);
-                            ++typedCheckmarkIndex;
+                            ++checkmarkIndex;
                         }
                     }
                 }
