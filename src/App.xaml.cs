@@ -16,7 +16,7 @@ using Torlatix.WelleLia.WebStations.DataVerification.Resources;
 namespace Torlatix.WelleLia.WebStations.DataVerification {
 	public partial class App : Application {
 		/// <summary>
-		/// Name of the cookie holding the ticket; it is not read anywhere in this class.
+		/// Name of the cookie holding the ticket.
 		/// </summary>
 		public static readonly String TicketCookieName = "WelleLiaTmpPrn";
 		

@@ -196,7 +196,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
     }
 
     /// <summary>
-    /// Method to scrool to highlighted area
+    /// Method to scroll to highlighted area
     /// </summary>
     private void scrollToObjectOrContext()
     {

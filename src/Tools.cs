@@ -16,8 +16,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 				// Shift+wheel scrolls sideways; a positive Delta (wheel away from the user) moves
 				// the view left.
 				scrollViewer.ScrollToHorizontalOffset( scrollViewer.HorizontalOffset - arguments.Delta );
-				// Existing comment marks this as a workaround; the tiny vertical nudge is part of
-				// the sideways scroll.
+				// The tiny vertical nudge is part of the sideways scroll.
 				scrollViewer.ScrollToVerticalOffset( scrollViewer.VerticalOffset - 0.001 ); // workaround
 			}
 		}

@@ -782,20 +782,18 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
 
         #endregion
 
-        #region Save and load to IsolatedStorage methods and svoistva
+        #region Save and load to IsolatedStorage methods and properties
 
         public int XmlSize
         {
             get
             {
+                if (_verificationXmlProcessor.VerificationXml == null)
                 {
-                    if (_verificationXmlProcessor.VerificationXml == null)
-                    {
-                        Assertions.OperationValid(false);
-                    }
-
-                    return _verificationXmlProcessor.VerificationXml.ToString().Length;
+                    Assertions.OperationValid(false);
                 }
+
+                return _verificationXmlProcessor.VerificationXml.ToString().Length;
             }
         }
 

@@ -86,7 +86,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         }
 
         /// <summary>
-        /// ParseXml the verification xml and fill the data
+        /// Parse the verification xml and fill the data
         /// </summary>
         public void ParseXml(List<GroupVerificationSet> groupSets, List<CheckmarkGroupSet> checkmarkGroupSets,
             List<ContextVerificationSet> contextSets, Dictionary<string, PageInformation> pageInformations)
@@ -215,7 +215,7 @@ namespace Torlatix.WelleLia.WebStations.DataVerification
         }
 
         /// <summary>
-        /// Create a group verification objet
+        /// Create a group verification object
         /// </summary>
         private GroupVerificationObject createGroupVerificationObject(XElement objectElement, string initialValue)
         {
